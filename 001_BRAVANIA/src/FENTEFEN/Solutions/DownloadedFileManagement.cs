@@ -1,0 +1,200 @@
+using BRAVANIA.FENTEFEN.Libraries;
+using BRAVANIA.FENTEFEN.Solutions;
+
+namespace BRAVANIA.FENTEFEN.Solutions
+{
+    /// <summary>
+    /// Persists finished downloads to DownloadedList.fentefen using the same read-all and
+    /// rewrite-all scheme and the same flag waiting as the queue store.
+    /// </summary>
+    public class DownloadedFileManagement
+    {
+        static bool IsWriting;
+        static bool IsReading;
+
+        public static async Task WriteList(List<DownloadedFileModel> list)
+        {
+            if (IsReading)
+            {
+                do
+                {
+                    await Task.Delay(100);
+                } while (IsReading);
+            }
+            IsWriting = true;
+            await Task.Delay(10);
+            // Save data of List in FENTEFEN file
+            FileStream fileStreamForWrite = null;
+            // The old file is deleted before the new one is written, so a failed write loses the
+            // saved list.
+            if (File.Exists(Path.Combine(FileSystem.AppDataDirectory, "DownloadedList.fentefen")))
+            {
+                File.Delete(Path.Combine(FileSystem.AppDataDirectory, "DownloadedList.fentefen"));
+            }
+            fileStreamForWrite = new FileStream(Path.Combine(FileSystem.AppDataDirectory, "DownloadedList.fentefen"), FileMode.Create, FileAccess.Write);
+            using (BinaryWriter writer = new BinaryWriter(fileStreamForWrite))
+            {
+                // For checking data is correct
+                writer.Write("FENTEFEN");
+                writer.Write("List of downloaded files");
+
+                // List size
+                writer.Write(list.Count.ToString());
+                foreach (var fentefen in list)
+                {
+                    writer.Write(fentefen.FileName);
+                    writer.Write(fentefen.Id.ToString());
+                    writer.Write(fentefen.Extention);
+                    writer.Write(fentefen.FullPath);
+                    writer.Write(fentefen.FileSize.ToString());
+                    writer.Write(fentefen.Url);
+                    // Only Queue is stored by name; every other mode is written as "Free".
+                    writer.Write(fentefen.Mode switch
+                    {
+                        DownloadedFileModel.DownloadMode.Queue => "Queue",
+                        _ => "Free"
+                    });
+                    writer.Write(fentefen.CreatedDate.ToString());
+                    writer.Write(fentefen.DownloadedDate.ToString());
+                }
+                writer.Close();
+                fileStreamForWrite.Close();
+            }
+            IsWriting = false;
+            await Task.Delay(10);
+        }
+        public static async Task<List<DownloadedFileModel>> ReadList()
+        {
+            if (IsWriting)
+            {
+                do
+                {
+                    await Task.Delay(100);
+                } while (IsWriting);
+            }
+            IsReading = true;
+            await Task.Delay(10);
+            // Read data of List in FENTEFEN file
+            List<DownloadedFileModel> myData = new List<DownloadedFileModel>();
+            if (File.Exists(Path.Combine(FileSystem.AppDataDirectory, "DownloadedList.fentefen")))
+            {
+                FileStream fileStreamForRead = null;
+                fileStreamForRead = new FileStream(Path.Combine(FileSystem.AppDataDirectory, "DownloadedList.fentefen"), FileMode.Open, FileAccess.Read);
+                using (BinaryReader reader = new BinaryReader(fileStreamForRead))
+                {
+                    // Skip the file header
+                    reader.ReadString();
+                    reader.ReadString();
+
+                    // Get List size
+                    int count = Convert.ToInt16(reader.ReadString());
+                    if (count > 0)
+                    {
+                        for (int i = 0; i < count; i++)
+                        {
+                            DownloadedFileModel model = new DownloadedFileModel();
+                            model.FileName = reader.ReadString();
+                            // Ids are read through Convert.ToInt16, which limits them to 32767.
+                            model.Id = Convert.ToInt16(reader.ReadString());
+                            model.Extention = reader.ReadString();
+                            model.FullPath = reader.ReadString();
+                            model.FileSize = Convert.ToInt64(reader.ReadString());
+                            model.Url = reader.ReadString();
+                            model.Mode = reader.ReadString() switch
+                            {
+                                "Queue" => DownloadedFileModel.DownloadMode.Queue,
+                                _ => DownloadedFileModel.DownloadMode.Free
+                            };
+                            model.CreatedDate = Convert.ToDateTime(reader.ReadString());
+                            model.DownloadedDate = Convert.ToDateTime(reader.ReadString());
+                            myData.Add(model);
+                        }
+                    }
+                    reader.Close();
+                    fileStreamForRead.Close();
+                }
+            }
+            IsReading = false;
+            await Task.Delay(10);
+            return myData;
+        }
+        public static async Task<int> Count()
+        {
+            if (IsWriting)
+            {
+                do
+                {
+                    await Task.Delay(100);
+                } while (IsWriting);
+            }
+            IsReading = true;
+            await Task.Delay(10);
+            if (File.Exists(Path.Combine(FileSystem.AppDataDirectory, "DownloadedList.fentefen")))
+            {
+                FileStream fileStreamForRead = null;
+                fileStreamForRead = new FileStream(Path.Combine(FileSystem.AppDataDirectory, "DownloadedList.fentefen"), FileMode.Open, FileAccess.Read);
+                using (BinaryReader reader = new BinaryReader(fileStreamForRead))
+                {
+                    // Skip the file header
+                    reader.ReadString();
+                    reader.ReadString();
+
+                    // Get List size
+                    int count = Convert.ToInt16(reader.ReadString());
+                    reader.Close();
+                    fileStreamForRead.Close();
+                    IsReading = false;
+                    await Task.Delay(10);
+                    return count;
+                }
+            }
+            IsReading = false;
+            await Task.Delay(10);
+            return 0;
+        }
+        /// <summary>
+        /// Id picking works as in the queue store: the lowest free id from 1 to Count, otherwise
+        /// the last entry's id plus one.
+        /// </summary>
+        public static async Task AddItem(DownloadedFileModel model)
+        {
+            var readList = await ReadList();
+            model.Id = 0;
+            if (readList.Count > 0)
+            {
+                for (int i = 1; i <= readList.Count; i++)
+                {
+                    if (readList.Find(x => x.Id == i) == null)
+                    {
+                        model.Id = i;
+                        break;
+                    }
+                }
+                if (model.Id == 0)
+                {
+                    model.Id = readList[readList.Count - 1].Id + 1;
+                }
+            }
+            else
+            {
+                model.Id = 1;
+            }
+            readList.Add(model);
+            await WriteList(readList);
+        }
+        /// <summary>
+        /// Deletes the downloaded file on disk through FolderManagement before dropping the entry
+        /// from the list.
+        /// </summary>
+        public static async Task DeleteItem(int id)
+        {
+            var readList = await ReadList();
+            if (readList.Find(x => x.Id == id) != null)
+            {
+                FolderManagement.DeleteFile(readList.Find(x => x.Id == id).FullPath);
+                readList.Remove(readList.Find(x => x.Id == id));
+                await WriteList(readList);
+            }
+        }
+    }
+}

@@ -1,0 +1,140 @@
+namespace BRAVANIA.FENTEFEN.Views;
+
+using System;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.JSInterop;
+using BRAVANIA.FENTEFEN.Libraries;
+
+/// <summary>
+/// Acts as the app's own router: the rendered page is picked from the route field rather than from
+/// the URL, so only the root route is registered.
+/// </summary>
+[Route("/")]
+public class RouteLayout : ComponentBase
+{
+    /// <summary>
+    /// Set by the constructor so pages can switch the route through this instance; only the most
+    /// recently built layout is reachable.
+    /// </summary>
+    public static RouteLayout Router;
+    public static Action OnBackClicked;
+
+    string route = "/Home";
+
+    [Inject] private IJSRuntime Js { get; set; }
+
+    public RouteLayout()
+    {
+        Router = this;
+        // Forwards the activity's back press to whatever handler the current page assigned last;
+        // pages overwrite OnBackClicked when they are constructed.
+        MainActivity.OnBackClick = () => { OnBackClicked(); };
+    }
+
+    protected override void OnInitialized()
+    {
+        base.OnInitialized();
+
+        // Channels are registered before any page can start a download that posts to them.
+        CreateChannle();
+
+
+        // First launch takes precedence over the permission check, so onboarding shows even when
+        // access is already granted.
+        if (ASModel.IsFirstLogin)
+        {
+            NavigationTo("/Interview");
+        }
+        else
+        {
+            if (MainActivity.IsPermissionGranted())
+            {
+                NavigationTo("/Home");
+            }
+            else
+            {
+                NavigationTo("/Permission");
+            }
+        }
+    }
+
+    public void NavigationTo(string url)
+    {
+        route = url;
+        // Needed because the route is a plain field; without it the old page stays rendered.
+        StateHasChanged();
+    }
+
+    void CreateChannle()
+    {
+        NotificationChannel chanel = new NotificationChannel(
+            "ManualDownload",
+            "Manual Squirrel Download Manager Chanhel",
+            NotificationImportance.Default);
+        chanel.SetSound(null, null);
+        chanel.EnableVibration(false);
+        chanel.EnableLights(false);
+        // Bubble settings exist only from API level 29, so older devices skip the call.
+        if ((int)Build.VERSION.SdkInt >= 29)
+        {
+            chanel.SetAllowBubbles(false);
+        }
+        chanel.SetShowBadge(false);
+
+
+        NotificationChannel chanel2 = new NotificationChannel(
+            "QueueDownload",
+            "Queue Squirrel Download Manager Chanhel",
+            NotificationImportance.Default);
+        chanel2.SetSound(null, null);
+        chanel2.EnableVibration(false);
+        chanel2.EnableLights(false);
+        if ((int)Build.VERSION.SdkInt >= 29)
+        {
+            chanel2.SetAllowBubbles(false);
+        }
+        chanel2.SetShowBadge(false);
+
+        // Re-creating a channel with the same id keeps its existing settings, so calling this on
+        // every start leaves user changes in place.
+        NotificationManager manager = (NotificationManager)MainActivity._MainActivity.GetSystemService(Context.NotificationService);
+        manager.CreateNotificationChannel(chanel);
+        manager.CreateNotificationChannel(chanel2);
+    }
+
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+        // An unknown route renders nothing, giving a blank page.
+        switch (route)
+        {
+            case "/Permission":
+                __builder.OpenComponent<Permission.Permission>(0);
+                __builder.CloseComponent();
+                break;
+            case "/Home":
+                __builder.OpenComponent<Home.Home>(1);
+                __builder.CloseComponent();
+                break;
+            case "/Setting":
+                __builder.OpenComponent<Setting.Setting>(2);
+                __builder.CloseComponent();
+                break;
+            case "/Search":
+                __builder.OpenComponent<Search.Search>(3);
+                __builder.CloseComponent();
+                break;
+            case "/Interview":
+                __builder.OpenComponent<Interview.Interview>(4);
+                __builder.CloseComponent();
+                break;
+            case "/WhatsNew":
+                __builder.OpenComponent<WhatsNew.WhatsNew>(5);
+                __builder.CloseComponent();
+                break;
+        }
+    }
+}
