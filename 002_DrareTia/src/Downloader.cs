@@ -175,6 +175,7 @@ namespace DrareTia
                                 // Server doesnt have partial content so we make size of file 0 again as download wont be resumable
                                 // It will open progress change event only to tell that download is not resumable, not the other time cause that bandwidth will be wasted
                                 ExistingFileLength = 0;
+                                FileSize = response.ContentLength;
                                 bool Resumable = false;
                                 Progress.Resumable = Resumable;
                                 Progress.FileLength = FileSize;

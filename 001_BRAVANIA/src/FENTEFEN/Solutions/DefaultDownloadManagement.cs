@@ -217,9 +217,9 @@ public class DefaultDownloadManagement
                     model.Id = i; break;
                 }
             }
-            // Not reached when the list is non-empty, since among 1..Count one Id is always free
-            // or all are taken and the last Id is checked; kept as a fallback.
-            if (model.Id == 0) model.Id = list[list.Count - 1].Id + 1;
+            // Reached when 1..Count are all taken; the list is not kept in Id order, so the new
+            // Id follows the highest one.
+            if (model.Id == 0) model.Id = list.Max(x => x.Id) + 1;
         }
         else model.Id = 1;
 

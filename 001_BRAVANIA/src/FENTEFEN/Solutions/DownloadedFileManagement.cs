@@ -154,7 +154,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
         }
         /// <summary>
         /// Id picking works as in the queue store: the lowest free id from 1 to Count, otherwise
-        /// the last entry's id plus one.
+        /// the highest id plus one.
         /// </summary>
         public static async Task AddItem(DownloadedFileModel model)
         {
@@ -172,7 +172,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
                 }
                 if (model.Id == 0)
                 {
-                    model.Id = readList[readList.Count - 1].Id + 1;
+                    model.Id = readList.Max(x => x.Id) + 1;
                 }
             }
             else

@@ -241,9 +241,8 @@ namespace BRAVANIA.FENTEFEN.Solutions
                 }
                 if (model.Id == 0)
                 {
-                    // The fallback adds one to the last entry's id, which is only the largest id
-                    // if the list is kept in id order.
-                    model.Id = readList[readList.Count - 1].Id + 1;
+                    // The list is not kept in id order, so the fallback adds one to the highest id.
+                    model.Id = readList.Max(x => x.Id) + 1;
                 }
                 // The new entry goes after the current highest Row. Example: rows {1,4} give row
                 // 5; the first entry in an empty list keeps row 0.

@@ -104,22 +104,24 @@ namespace BRAVANIA.FENTEFEN.Solutions
 
                 if (models.Count > 0)
                 {
+                    //Download the item with the lowest row
+                    int itemRow = models[0].Row;
+                    // Finds the smallest Row, e.g. rows 3, 1, 2 give row 1. With duplicate
+                    // rows, Find returns the first match.
+                    for (int i = 0; i < models.Count; i++)
+                    {
+                        if (models[i].Row < itemRow)
+                            itemRow = models[i].Row;
+                    }
+                    model = models.Find(x => x.Row == itemRow);
+                    downloader.TimeOut = 20000;
+
+                    // The item is picked before the network check, so a wait for the network
+                    // resumes this item.
+                    downloader.Url = model.Url;
+                    downloader.FilePath = Path.Combine(FileSystem.CacheDirectory, model.TempName);
                     if (CheckNetwork)
                     {
-                        //Download the item with the lowest row
-                        int itemRow = models[0].Row;
-                        // Finds the smallest Row, e.g. rows 3, 1, 2 give row 1. With duplicate
-                        // rows, Find returns the first match.
-                        for (int i = 0; i < models.Count; i++)
-                        {
-                            if (models[i].Row < itemRow)
-                                itemRow = models[i].Row;
-                        }
-                        model = models.Find(x => x.Row == itemRow);
-                        downloader.TimeOut = 20000;
-
-                        downloader.Url = model.Url;
-                        downloader.FilePath = Path.Combine(FileSystem.CacheDirectory, model.TempName);
                         // An item already at 100% skips the download and goes straight to
                         // completion. This happens after a failed move, because the catch path
                         // stores the item with ProgressPercent 100.
@@ -148,7 +150,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
                     var resultIntent = new Intent(MainActivity._MainActivity, typeof(MainActivity));
                     // Immutable is required for PendingIntent on Android 12 and later.
                     var resultPendingIntent = PendingIntent.GetActivity(MainActivity._MainActivity, 0, resultIntent, PendingIntentFlags.Immutable);
-                    var _notification = new NotificationCompat.Builder(MainActivity._MainActivity, "FentefenDownloadManager")
+                    var _notification = new NotificationCompat.Builder(MainActivity._MainActivity, "QueueDownload")
                                     .SetContentTitle("There is no file in queue for download")
                                     .SetColor(Color.Rgb(249, 249, 249))
                                     .SetSmallIcon(Resource.Mipmap.downloadericonnotification)

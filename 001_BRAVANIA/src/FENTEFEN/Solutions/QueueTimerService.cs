@@ -115,7 +115,7 @@ public class QueueTimerService : Service
                         // starts it again only if the window is open.
                         if (!IsBeforStopTime())
                         {
-                            StopService(new Intent(this, typeof(QueueDownloaderService)));
+                            QueueDownloaderService.QueueDownloader.StopService();
                         }
                         else
                         {

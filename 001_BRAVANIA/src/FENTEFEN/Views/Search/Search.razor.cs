@@ -2,7 +2,6 @@
 using Android.App;
 using Android.Content;
 using Android.Media;
-using Android.Webkit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using BRAVANIA.FENTEFEN.Libraries;
