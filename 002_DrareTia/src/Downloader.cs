@@ -129,15 +129,11 @@ namespace DrareTia
                                 OnProgressChange(this, Progress);
 
 
-                                // Closing the response stream here makes CopyTo in the download
-                                // thread throw, which is how a stop reaches it and ends in
-                                // OnError.
+                                // The download thread sees the stop between two reads and
+                                // closes the streams itself; closing them here, under its pending
+                                // read, lets that read hand back bytes that are not the file's.
                                 if (Stop)
                                 {
-                                    if (stream != null)
-                                        stream.Close();
-                                    if (response != null)
-                                        response.Close();
                                     Stopwatch.Stop();
                                     break;
                                 }
@@ -191,9 +187,15 @@ namespace DrareTia
                             }
                             // Starting updater that keeps Downloaded length variable updated
                             Updater.Start();
-                            // Coping one stream to another
+                            // Coping one stream to another until it ends or the download is
+                            // stopped; a stop ends in OnError
                             stream = response.GetResponseStream();
-                            stream.CopyTo(file);
+                            byte[] buffer = new byte[81920];
+                            int read;
+                            while ((read = stream.Read(buffer, 0, buffer.Length)) > 0 && !Stop)
+                                file.Write(buffer, 0, read);
+                            if (Stop)
+                                throw new IOException("The download was stopped");
                             // Closing streams
                             stream.Close();
                             response.Close();
@@ -217,6 +219,7 @@ namespace DrareTia
                                 file.Close();
                             if (stream != null)
                                 stream.Close();
+                            response.Close();
                             OnError(this, e.Message);
 
                         }

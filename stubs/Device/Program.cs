@@ -50,7 +50,9 @@ while ((line = Console.ReadLine()) != null)
             Phone.Print($"[clipboard] {Phone.ClipboardText}");
             break;
         case "notifications":
-            foreach (var (id, notification) in Phone.NotificationManager.Posted)
+            var shown = Phone.NotificationManager.Posted;
+            Phone.Print($"[device] {shown.Length} notifications");
+            foreach (var (id, notification) in shown)
             {
                 Phone.Print($"#{id} [{notification.ChannelId}] {notification.Title} {notification.Text}{(notification.Ongoing ? " (ongoing)" : "")}");
                 var views = notification.BigContentView;

@@ -166,7 +166,8 @@ public class ReportBug : ComponentBase
                 try
                 {
                     http.Timeout = TimeSpan.FromSeconds(5);
-                    var res_ = await http.PostAsJsonAsync("https://bugreports.example/API/ReportABug", bug);
+                    // The server's address is a setting; the value below is its default.
+                    var res_ = await http.PostAsJsonAsync(Environment.GetEnvironmentVariable("BRAVANIA_BUG_REPORT_URL") ?? "https://bugreports.example/API/ReportABug", bug);
                     var ReportResult = await res_.Content.ReadFromJsonAsync<bool>();
                     Response = ReportResult;
                 }
