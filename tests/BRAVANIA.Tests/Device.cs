@@ -91,7 +91,7 @@ public sealed class Device : IDisposable
     public string WaitForOutput(string text, int seconds = 30)
     {
         string? line = null;
-        Wait(() => (line = Lines().LastOrDefault(l => l.Contains(text))) != null, seconds, $"device output \"{text}\"");
+        Until(() => (line = Lines().LastOrDefault(l => l.Contains(text))) != null, seconds, $"device output \"{text}\"");
         return line!;
     }
 
@@ -108,20 +108,25 @@ public sealed class Device : IDisposable
     {
         int before = Lines().Length;
         Console("notifications");
-        Wait(() => Lines().Skip(before).Any(l => l.StartsWith("[device]") && l.EndsWith(" notifications")), 10, "the notification list");
+        Until(() => Lines().Skip(before).Any(l => l.StartsWith("[device]") && l.EndsWith(" notifications")), 10, "the notification list");
         Thread.Sleep(300);
         return string.Join("\n", Lines().Skip(before));
     }
 
-    public void Until(Func<bool> condition, int seconds = 30, string what = "the condition") => Wait(condition, seconds, what);
+    public void Until(Func<bool> condition, int seconds = 30, string what = "the condition")
+    {
+        Wait(condition, seconds, () => $"{what}; the device's last output:\n{string.Join("\n", Lines().TakeLast(20))}");
+    }
 
-    public static void Wait(Func<bool> condition, int seconds = 30, string what = "the condition")
+    public static void Wait(Func<bool> condition, int seconds, string what) => Wait(condition, seconds, () => what);
+
+    static void Wait(Func<bool> condition, int seconds, Func<string> what)
     {
         var end = DateTime.UtcNow.AddSeconds(seconds);
         while (!Try(condition))
         {
             if (DateTime.UtcNow > end)
-                Assert.Fail($"Waited {seconds} s for {what}.");
+                Assert.Fail($"Waited {seconds} s for {what()}.");
             Thread.Sleep(100);
         }
     }

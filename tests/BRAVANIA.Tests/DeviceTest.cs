@@ -53,6 +53,20 @@ public abstract class DeviceTest : IDisposable
         device.Click($".div-dropdown-item:nth-child({Array.IndexOf(["Name", "", "Size", "", "Date", "", "Progress"], order) + 1})");
     }
 
+    /// <summary>
+    /// Turns the Setting page's start (0) or stop (1) clock on at the time given, then goes home.
+    /// </summary>
+    protected static void SetClock(Device device, int clock, DateTime time)
+    {
+        device.Click(".div-header-buttons", 0);
+        device.Click(".div-checkbox", clock);
+        device.Until(() => device.Find(".div-checkbox", clock).GetDomAttribute("class").Contains("checked"));
+        device.Input($".div-setting-item:nth-of-type({clock + 1}) input", time.ToString("HH:mm"), "change");
+        Thread.Sleep(500);
+        device.Click(".div-back");
+        device.Find(".div-home-body");
+    }
+
     public virtual void Dispose()
     {
         foreach (var device in devices)

@@ -56,4 +56,28 @@ public class HomeTests : DeviceTest
         Thread.Sleep(2000);
         Assert.Equal(0, again.Count(".div-header-buttons span"));
     }
+
+    [Fact]
+    public void Back_closes_a_dialog_then_leaves_selection_mode_then_closes_the_app()
+    {
+        var device = Start().AtHome();
+        AddFile(device, Files.Url("/one.txt", 100), "Start");
+        AddFile(device, Files.Url("/two.txt", 100), "Start");
+        device.WaitForText("2 files");
+        device.Click(".div-header-buttons", 3);
+        device.Console("back");
+        device.Until(() => device.Style(".div-addlist-background") == "display:none;");
+        device.LongPress(".div-file", 0);
+        Middle(device, 0);
+        device.Until(() => device.Style(".div-deletefile-background") == "display:grid;");
+        device.Console("back");
+        device.Until(() => device.Style(".div-deletefile-background") == "display:none;");
+        Assert.Equal(1, device.Count(".div-file.selected"));
+
+        device.Console("back");
+        device.Until(() => device.Count(".div-file-item.selectionmode") == 0);
+        device.Console("back");
+        device.WaitForOutput("the app's activity finished");
+        Assert.Equal(2, Directory.GetFiles(device.Storage("Download")).Length);
+    }
 }

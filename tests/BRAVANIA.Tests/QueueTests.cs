@@ -81,6 +81,25 @@ public class QueueTests : DeviceTest
     }
 
     [Fact]
+    public void An_item_added_after_a_delete_gets_an_id_of_its_own()
+    {
+        var device = WithQueue(Files.Url("/i/a.zip", 10), Files.Url("/i/b.zip", 10), Files.Url("/i/c.zip", 10));
+        device.Tap(Row, 0);
+        Middle(device, 2);
+        device.Click(".div-deletefile button", 0);
+        device.Until(() => Names(device).SequenceEqual(["b.zip", "c.zip"]));
+        AddFile(device, Files.Url("/i/d.zip", 10), "Add to queue");
+        AddFile(device, Files.Url("/i/e.zip", 10), "Add to queue");
+        device.Until(() => Names(device).Length == 4);
+
+        device.Tap(Row, 3);
+        Assert.Equal(["e.zip"], device.Texts(Row + ".selected .h1-title"));
+        Middle(device, 2);
+        device.Click(".div-deletefile button", 0);
+        device.Until(() => Names(device).SequenceEqual(["b.zip", "c.zip", "d.zip"]));
+    }
+
+    [Fact]
     public void Start_queue_offline_waits_for_the_network_then_downloads_the_lowest_row()
     {
         var device = WithQueue(Files.Url("/o/second.zip", 2000), Files.Url("/o/first.zip", 2000));
