@@ -28,7 +28,6 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui
 
         public string HostPage { get; set; } = "";
         public List<RootComponent> RootComponents { get; } = new();
-        public string? Address { get; private set; }
 
         public override void Show()
         {
@@ -50,8 +49,7 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui
             host.UseStaticFiles();
             host.MapBlazorHub();
             host.Start();
-            Address = host.Urls.First() + "/";
-            Phone.Print($"[screen] the app's screen: open {Address} in a browser");
+            Phone.Print($"[screen] the app's screen: open {host.Urls.First()}/ in a browser");
         }
 
         public override void Close()

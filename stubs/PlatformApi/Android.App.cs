@@ -15,7 +15,6 @@ namespace Android.App
     {
         protected Application(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
-            Phone.Application = this;
         }
 
         public virtual void OnCreate()
@@ -38,10 +37,6 @@ namespace Android.App
         {
         }
 
-        protected virtual void OnDestroy()
-        {
-        }
-
         public virtual void OnBackPressed()
         {
             Finish();
@@ -49,7 +44,6 @@ namespace Android.App
 
         public void Finish()
         {
-            OnDestroy();
             Phone.Finished(this);
         }
 
@@ -74,10 +68,6 @@ namespace Android.App
         int? foregroundId;
 
         public abstract IBinder? OnBind(Intent? intent);
-
-        public virtual void OnCreate()
-        {
-        }
 
         public virtual StartCommandResult OnStartCommand(Intent? intent, StartCommandFlags flags, int startId)
         {
@@ -158,11 +148,9 @@ namespace Android.App
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
             Id = id;
-            Name = name;
         }
 
         public string Id { get; }
-        public string Name { get; }
 
         // Sound, vibration, lights, bubbles and badges have nothing to act on in this host.
         public void SetSound(Android.Net.Uri? sound, Android.Media.AudioAttributes? audioAttributes)

@@ -23,8 +23,6 @@ namespace Android.Graphics
         }
 
         public static implicit operator int(Color color) => color.argb;
-
-        public override string ToString() => $"#{argb & 0xFFFFFF:X6}";
     }
 }
 
@@ -34,10 +32,7 @@ namespace Android.Widget
     {
         public RemoteViews(string? packageName, int layoutId)
         {
-            LayoutId = layoutId;
         }
-
-        public int LayoutId { get; }
         public Dictionary<int, string> Texts { get; } = new();
         public Dictionary<int, int> Progress { get; } = new();
         public Dictionary<int, PendingIntent> ClickIntents { get; } = new();

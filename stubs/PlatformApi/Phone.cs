@@ -25,12 +25,11 @@ public static class Phone
     public static bool NetworkOn { get; set; } = true;
     public static string? ClipboardText { get; set; }
 
-    public static Android.App.Application? Application { get; internal set; }
     public static Activity? Activity { get; private set; }
     /// <summary>
     /// The view the activity shows; a BlazorWebView whose page is opened in a browser.
     /// </summary>
-    public static View? Screen { get; private set; }
+    static View? screen;
     public static readonly NotificationManager NotificationManager = new();
     static readonly Dictionary<Type, Service> services = new();
     static int startId;
@@ -87,7 +86,7 @@ public static class Phone
 
     internal static void Show(View view)
     {
-        Screen = view;
+        screen = view;
         view.Show();
     }
 
@@ -96,8 +95,8 @@ public static class Phone
         if (Activity != activity)
             return;
         Activity = null;
-        Screen?.Close();
-        Screen = null;
+        screen?.Close();
+        screen = null;
         Print("[screen] the app's activity finished; its screen is closed");
     }
 
@@ -106,10 +105,10 @@ public static class Phone
     /// </summary>
     internal static void RunOnMainThread(Action action)
     {
-        if (Screen == null)
+        if (screen == null)
             action();
         else
-            Screen.Dispatch(action);
+            screen.Dispatch(action);
     }
 
     internal static void StartService(Intent intent)
@@ -121,7 +120,6 @@ public static class Phone
             {
                 service = (Service)Activator.CreateInstance(intent.ComponentType!)!;
                 services[intent.ComponentType!] = service;
-                service.OnCreate();
             }
         }
         service.OnStartCommand(intent, 0, Interlocked.Increment(ref startId));

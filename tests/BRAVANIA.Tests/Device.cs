@@ -108,8 +108,12 @@ public sealed class Device : IDisposable
     {
         int before = Lines().Length;
         Console("notifications");
-        Until(() => Lines().Skip(before).Any(l => l.StartsWith("[device]") && l.EndsWith(" notifications")), 10, "the notification list");
-        Thread.Sleep(300);
+        Until(() =>
+        {
+            var listed = Lines().Skip(before).SkipWhile(l => !(l.StartsWith("[device]") && l.EndsWith(" notifications"))).ToArray();
+            return listed.Length > 0 && listed.Count(l => l.StartsWith('#')) == int.Parse(listed[0].Split(' ')[1]);
+        }, 10, "the notification list");
+        Thread.Sleep(100);
         return string.Join("\n", Lines().Skip(before));
     }
 

@@ -111,6 +111,7 @@ public class DownloadsTests : DeviceTest
         device.Input(".div-renamefile-name input", "renamed");
         device.Click(".div-renamefile-button", 1);
         device.Until(() => Rows(device)[0].StartsWith("renamed.zip"));
+        device.Until(() => Files.Requests.Count(r => r.StartsWith("/first.zip")) == 2);
         Middle(device, 1);
         device.WaitForText("1 item", ".div-body-buttons");
 
