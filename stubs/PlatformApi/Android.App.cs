@@ -180,7 +180,6 @@ namespace Android.App
         public string? Title { get; internal set; }
         public string? Text { get; internal set; }
         public bool Ongoing { get; internal set; }
-        public int SmallIcon { get; internal set; }
         public PendingIntent? ContentIntent { get; internal set; }
         public RemoteViews? BigContentView { get; internal set; }
     }

@@ -1,6 +1,6 @@
 // Stand-in for the smaller Android namespaces BRAVANIA uses: Android.Graphics.Color, the
 // notification RemoteViews (they keep the texts, progress and click intents set on each view id),
-// Android.Views.Window (the bar colours), Android.Net.Uri, Android.Provider.Settings and
+// Android.Views.Window, Android.Net.Uri, Android.Provider.Settings and
 // Android.Manifest.
 using Android.App;
 
@@ -58,17 +58,13 @@ namespace Android.Views
 {
     public class Window : Java.Lang.Object
     {
-        public Android.Graphics.Color StatusBarColor { get; private set; }
-        public Android.Graphics.Color NavigationBarColor { get; private set; }
-
+        // The screen is a browser page, which has no status or navigation bar to colour.
         public void SetStatusBarColor(Android.Graphics.Color color)
         {
-            StatusBarColor = color;
         }
 
         public void SetNavigationBarColor(Android.Graphics.Color color)
         {
-            NavigationBarColor = color;
         }
     }
 }

@@ -41,19 +41,18 @@ namespace AndroidX.Core.App
                 return this;
             }
 
-            public Builder SetSmallIcon(int icon)
-            {
-                notification.SmallIcon = icon;
-                return this;
-            }
-
             public Builder SetOngoing(bool ongoing)
             {
                 notification.Ongoing = ongoing;
                 return this;
             }
 
-            // Colour and time stamp only change how the notification looks.
+            // Icon, colour and time stamp only change how the notification looks.
+            public Builder SetSmallIcon(int icon)
+            {
+                return this;
+            }
+
             public Builder SetColor(int argb)
             {
                 return this;

@@ -26,7 +26,6 @@ namespace Microsoft.Maui
         }
 
         public static MauiApplication Current { get; private set; } = null!;
-        public IServiceProvider Services { get; private set; } = null!;
         public IApplication Application { get; private set; } = null!;
 
         protected abstract MauiApp CreateMauiApp();
@@ -34,8 +33,7 @@ namespace Microsoft.Maui
         public override void OnCreate()
         {
             Current = this;
-            Services = CreateMauiApp().Services;
-            Application = Services.GetRequiredService<IApplication>();
+            Application = CreateMauiApp().Services.GetRequiredService<IApplication>();
             base.OnCreate();
         }
     }
