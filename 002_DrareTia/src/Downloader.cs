@@ -14,7 +14,7 @@ namespace DrareTia
         public string FilePath;
         private FileStream file;
         
-        private bool Stop;
+        private bool Stop = true;
 
 
         private long FileSize;
@@ -179,8 +179,8 @@ namespace DrareTia
                                 // Without partial content the server sends the whole file, so
                                 // appending would duplicate the first bytes; the file is recreated
                                 // empty instead.
-                                File.Delete(this.FilePath);
                                 this.file.Dispose();
+                                File.Delete(this.FilePath);
                                 this.file = new FileStream(this.FilePath, FileMode.Create, FileAccess.Write);
                                 OnProgressChange(this, Progress);
 
@@ -220,6 +220,7 @@ namespace DrareTia
                             if (stream != null)
                                 stream.Close();
                             response.Close();
+                            Stop = true;
                             OnError(this, e.Message);
 
                         }
@@ -241,6 +242,8 @@ namespace DrareTia
             }
             catch (WebException e)
             {
+                file.Close();
+                Stop = true;
                 OnError(this, e.Message);
             }
         }

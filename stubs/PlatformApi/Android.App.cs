@@ -15,7 +15,13 @@ namespace Android.App
     {
         protected Application(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
+            Context = this;
         }
+
+        /// <summary>
+        /// The application's context, there while the app's process runs.
+        /// </summary>
+        public static Context Context { get; private set; } = null!;
 
         public virtual void OnCreate()
         {

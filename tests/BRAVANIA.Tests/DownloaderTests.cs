@@ -63,6 +63,10 @@ public class DownloaderTests : IDisposable
         Downloader(server.Missing("gone.zip")).DownloadFileAsync();
         Assert.Contains("(404) Not Found", await failed.Task.WaitAsync(TimeSpan.FromSeconds(10)));
         Assert.False(completed.Task.IsCompleted);
+        // The downloader no longer holds the file.
+        using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+        {
+        }
     }
 
     public void Dispose()

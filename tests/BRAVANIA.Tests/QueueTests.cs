@@ -81,6 +81,18 @@ public class QueueTests : DeviceTest
     }
 
     [Fact]
+    public void A_name_that_holds_its_extension_twice_loses_only_the_last_one_for_renaming()
+    {
+        var device = WithQueue(Files.Url("/n/backup.zip.zip", 10));
+        device.Tap(Row, 0);
+        Middle(device, 4);
+        device.Until(() => device.Find(".div-renamefile-name input").GetDomProperty("value") == "backup.zip");
+        device.Click(".div-renamefile-button", 1);
+        device.Until(() => device.Style(".div-renamefile-background") == "display:none;");
+        Assert.Equal(["backup.zip.zip"], Names(device));
+    }
+
+    [Fact]
     public void An_item_added_after_a_delete_gets_an_id_of_its_own()
     {
         var device = WithQueue(Files.Url("/i/a.zip", 10), Files.Url("/i/b.zip", 10), Files.Url("/i/c.zip", 10));

@@ -25,6 +25,25 @@ public class SettingTests : DeviceTest
     }
 
     [Fact]
+    public void A_damaged_settings_file_keeps_what_it_holds_and_the_app_goes_on()
+    {
+        var device = Start().AtHome();
+        device.Dispose();
+        using (var writer = new BinaryWriter(File.Create(device.AppFile("ApplicationSetting.fentefen"))))
+        {
+            foreach (var field in new[] { "FENTEFEN", "Fentefen Download Manager", "Application setting file", "11", "True", "seven" })
+                writer.Write(field);
+        }
+
+        var again = Start();
+        again.Find(".div-home-body");
+        Thread.Sleep(3000);
+        Assert.False(again.Exited);
+        again.Click(".div-header-buttons", 0);
+        again.Until(() => again.Count(".div-checkbox.checked") == 1);
+    }
+
+    [Fact]
     public void Clear_deletes_only_the_cache_files_that_no_item_names()
     {
         var device = Start().AtHome();

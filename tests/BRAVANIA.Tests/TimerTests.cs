@@ -53,6 +53,20 @@ public class TimerTests : DeviceTest
     }
 
     [Fact]
+    public void A_window_that_crosses_midnight_is_open_after_its_start_time()
+    {
+        var device = Start().AtHome();
+        AddFile(device, Files.Url("/t/night.zip", 2000), "Add to queue");
+        var now = EarlyInTheMinute();
+        SetClock(device, 0, now.AddMinutes(-1));
+        SetClock(device, 1, now.AddMinutes(-2));
+        Tab(device, "Queue");
+        device.Click(".div-start-stop-queueservice");
+
+        device.Until(() => File.Exists(device.Storage("Download", "night.zip")), 30);
+    }
+
+    [Fact]
     public void The_timer_notification_starts_the_waiting_queue_and_stops_it()
     {
         var device = Start().AtHome();
@@ -62,11 +76,16 @@ public class TimerTests : DeviceTest
         device.Click(".div-start-stop-queueservice");
         device.Until(() => device.Notifications().Contains("buttons: Fentefen_Setting Fentefen_Cancel Fentefen_Start"), 15);
 
+        var tapped = DateTime.Now;
         device.Console("tap 3000 Fentefen_Start");
         device.WaitForText("Downloading ...", ".div-queue");
         device.Console("tap 3000 Fentefen_Cancel");
         device.WaitForText("Start queue", ".div-middle-buttons");
         Assert.DoesNotContain("Queue timer", device.Notifications());
         Assert.False(File.Exists(device.Storage("Download", "now.zip")));
+
+        // With the start clock on, Start saved the time it was tapped as the start time.
+        device.Click(".div-header-buttons", 0);
+        device.Until(() => new[] { tapped, tapped.AddMinutes(1) }.Any(t => t.ToString("HH:mm") == device.Find("input[type=time]").GetDomProperty("value")), 10, "the tapped start time");
     }
 }

@@ -44,8 +44,8 @@ namespace BRAVANIA.FENTEFEN.Libraries
 
         public ASModel()
         {
-            // UpdateData is async void and yields at its first delay, so the properties still hold
-            // defaults when the constructor returns.
+            // A new instance is not writing, so UpdateData reads the file before its first await and
+            // the properties hold the stored values when the constructor returns.
             UpdateData();
         }
 
@@ -97,35 +97,40 @@ namespace BRAVANIA.FENTEFEN.Libraries
             }
             //Lock
             IsReading = true;
-            await Task.Delay(10);
             if (File.Exists(Path.Combine(FileSystem.AppDataDirectory, "ApplicationSetting.fentefen")))
             {
-                using (BinaryReader reader = new BinaryReader(new FileStream(Path.Combine(FileSystem.AppDataDirectory, "ApplicationSetting.fentefen"), FileMode.Open, FileAccess.Read)))
+                // A truncated or damaged file stops the read at the fault, and the values after it
+                // stay as they were.
+                try
                 {
-                    reader.ReadString();
-                    reader.ReadString();
-                    reader.ReadString();
-                    AppVersionCode = reader.ReadString();
-                    // Any value other than "True" reads as false.
-                    QueueStartClock = reader.ReadString() == "True" ? true : false;
-                    // Convert.ToInt16 throws on a non-numeric value, and nothing here catches it.
-                    StartHour = Convert.ToInt16(reader.ReadString());
-                    StartMinute = Convert.ToInt16(reader.ReadString());
-                    QueueStopClock = reader.ReadString() == "True" ? true : false;
-                    StopHour = Convert.ToInt16(reader.ReadString());
-                    StopMinute = Convert.ToInt16(reader.ReadString());
-                    // Older files end before these strings. The exception from reading past the
-                    // end is swallowed and LastVersionSeenUpdates stays "".
-                    try
+                    using (BinaryReader reader = new BinaryReader(new FileStream(Path.Combine(FileSystem.AppDataDirectory, "ApplicationSetting.fentefen"), FileMode.Open, FileAccess.Read)))
                     {
-                        if (int.Parse(AppVersionCode) >= 11)
+                        reader.ReadString();
+                        reader.ReadString();
+                        reader.ReadString();
+                        AppVersionCode = reader.ReadString();
+                        // Any value other than "True" reads as false.
+                        QueueStartClock = reader.ReadString() == "True" ? true : false;
+                        // Convert.ToInt16 throws on a non-numeric value, which the catch below takes.
+                        StartHour = Convert.ToInt16(reader.ReadString());
+                        StartMinute = Convert.ToInt16(reader.ReadString());
+                        QueueStopClock = reader.ReadString() == "True" ? true : false;
+                        StopHour = Convert.ToInt16(reader.ReadString());
+                        StopMinute = Convert.ToInt16(reader.ReadString());
+                        // Older files end before these strings. The exception from reading past the
+                        // end is swallowed and LastVersionSeenUpdates stays "".
+                        try
                         {
-                            reader.ReadString();
-                            LastVersionSeenUpdates = reader.ReadString();
+                            if (int.Parse(AppVersionCode) >= 11)
+                            {
+                                reader.ReadString();
+                                LastVersionSeenUpdates = reader.ReadString();
+                            }
                         }
+                        catch { }
                     }
-                    catch { }
                 }
+                catch { }
             }
             //End of lock
             IsReading = false;

@@ -4,7 +4,7 @@ namespace BRAVANIA.FENTEFEN.Libraries
     /// View model for one row in the download queue; it mirrors a QueueModel and refreshes itself
     /// from the downloader service's UpdateModel event.
     /// </summary>
-    public class QueueViewPage
+    public class QueueViewPage : IDisposable
     {
         public int ID
         {
@@ -176,12 +176,16 @@ namespace BRAVANIA.FENTEFEN.Libraries
             set;
         } = new();
         /// <summary>
-        /// Every instance subscribes to a static event and never unsubscribes, so the service keeps
-        /// each row alive and calls Handle1 on it for as long as the service exists.
+        /// Every instance subscribes to a static event; the view disposes a row when it drops it,
+        /// which unsubscribes it.
         /// </summary>
         public QueueViewPage()
         {
             Solutions.QueueDownloaderService.UpdateModel += Handle1;
+        }
+        public void Dispose()
+        {
+            Solutions.QueueDownloaderService.UpdateModel -= Handle1;
         }
         /// <summary>
         /// Hex colour for the progress bar by status; any status other than InQueue, Downloading or

@@ -1,15 +1,16 @@
 using BRAVANIA.FENTEFEN.Libraries;
 using Microsoft.Maui.Storage;
+using System.Globalization;
 
 namespace BRAVANIA.FENTEFEN.Solutions;
 
 public class DefaultDownloadManagement
 {
     /// <summary>
-    /// Flags that make WriteList, ReadList and Count wait for each other; they are plain statics
-    /// with no lock, so two callers that test a flag at the same moment can both proceed.
+    /// WriteList, ReadList and Count use the file one at a time (Access), and AddItem, DeleteItem
+    /// and UpdateItem read, change and write the list one at a time (Changing), so no change is lost.
     /// </summary>
-    private static bool IsWriting, IsReading;
+    private static readonly FileLock Access = new(), Changing = new();
 
     /// <summary>
     /// Replaces the whole list file; the field order written here must match the order ReadList
@@ -17,14 +18,7 @@ public class DefaultDownloadManagement
     /// </summary>
     public static async Task WriteList(List<DefaultModel> list)
     {
-        if (IsReading)
-        {
-            do
-            {
-                await Task.Delay(100);
-            } while (IsReading);
-        }
-        IsWriting = true;
+        using var access = await Access.WaitAsync();
         await Task.Delay(10);
         FileStream fs = null;
         // The file is deleted and then created again, so a failure during the write leaves the
@@ -61,13 +55,12 @@ public class DefaultDownloadManagement
                 _ => "Error"
             });
             writer.Write(i.ErrorText);
-            // CreatedDate is written with the current culture and parsed with Convert.ToDateTime,
-            // so a change of device culture between write and read can make the parse throw.
-            writer.Write(i.CreatedDate.ToString());
+            // CreatedDate is written and parsed in the invariant culture, so a change of device
+            // culture between write and read does not break the parse.
+            writer.Write(i.CreatedDate.ToString(CultureInfo.InvariantCulture));
         }
         writer.Close();
         fs.Close();
-        IsWriting = false;
         await Task.Delay(10);
     }
     /// <summary>
@@ -77,14 +70,7 @@ public class DefaultDownloadManagement
     /// </summary>
     public static async Task<List<DefaultModel>> ReadList(int? id = 0)
     {
-        if (IsWriting)
-        {
-            do
-            {
-                await Task.Delay(100);
-            } while (IsWriting);
-        }
-        IsReading = true;
+        using var access = await Access.WaitAsync();
         await Task.Delay(10);
         List<DefaultModel> list = new List<DefaultModel>();
         if (File.Exists(Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, "DefaultDownloadingList.fentefen")))
@@ -120,17 +106,15 @@ public class DefaultDownloadManagement
                             _ => DefaultModel.DownloadStatus.Error
                         },
                         ErrorText = reader.ReadString(),
-                        CreatedDate = Convert.ToDateTime(reader.ReadString()),
+                        CreatedDate = Convert.ToDateTime(reader.ReadString(), CultureInfo.InvariantCulture),
                     };
 
                     list.Add(model);
                     if (model.Id == id)
                     {
-                        // This early return skips the final Task.Delay, but IsReading is still
-                        // cleared first.
+                        // This early return skips the final Task.Delay.
                         reader.Close();
                         fs.Close();
-                        IsReading = false;
                         return list;
                     }
                 }
@@ -138,7 +122,6 @@ public class DefaultDownloadManagement
             reader.Close();
             fs.Close();
         }
-        IsReading = false;
         await Task.Delay(10);
         return list;
     }
@@ -147,14 +130,7 @@ public class DefaultDownloadManagement
     /// </summary>
     public static async Task<int> Count()
     {
-        if (IsWriting)
-        {
-            do
-            {
-                await Task.Delay(100);
-            } while (IsWriting);
-        }
-        IsReading = true;
+        using var access = await Access.WaitAsync();
         await Task.Delay(10);
         if (File.Exists(Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, "DefaultDownloadingList.fentefen")))
         {
@@ -166,13 +142,11 @@ public class DefaultDownloadManagement
             int count = Convert.ToInt16(reader.ReadString());
             reader.Close();
             fs.Close();
-            IsReading = false;
             await Task.Delay(10);
             return count;
         }
         else
         {
-            IsReading = false;
             await Task.Delay(10);
             return 0;
         }
@@ -181,6 +155,7 @@ public class DefaultDownloadManagement
     {
         // Removes the item's partial temp file from the cache folder before dropping it from the
         // list; a failed delete is ignored so the item is still removed.
+        using var change = await Changing.WaitAsync();
         var list = await ReadList();
 
         if (list.Find(x => x.Id == id) != null)
@@ -203,6 +178,7 @@ public class DefaultDownloadManagement
     /// </summary>
     public static async Task AddItem(DefaultModel model, bool StartService = true)
     {
+        using var change = await Changing.WaitAsync();
         var list = await ReadList();
         // The extension is the text after the last dot; a name with no dot uses the whole name.
         model.FileExtention = model.FileName.Split('.')[model.FileName.Split('.').Count() - 1];
@@ -286,6 +262,7 @@ public class DefaultDownloadManagement
     /// </summary>
     public static async Task UpdateItem(DefaultModel model)
     {
+        using var change = await Changing.WaitAsync();
         var list = await ReadList();
 
         if (list.Find(x => x.Id == model.Id) != null)

@@ -195,13 +195,13 @@ namespace BRAVANIA.FENTEFEN.Solutions
                 downloader = NewDownloader(model);
             }
             model.Status = DownloadStatus.Waiting;
-            var notification = new NotificationCompat.Builder(MainActivity._MainActivity, "ManualDownload")
+            var notification = new NotificationCompat.Builder(this, "ManualDownload")
                                 .SetContentTitle(model.FileName).SetContentText("Waiting for network...")
                                 .SetColor(Color.Rgb(44, 44, 44))
                                 .SetSmallIcon(Resource.Mipmap.downloadericonnotification)
                                 .SetShowWhen(false)
                                 .Build();
-            ((NotificationManager)MainActivity._MainActivity.GetSystemService(Context.NotificationService)).Notify(model.Id, notification);
+            ((NotificationManager)GetSystemService(Context.NotificationService)).Notify(model.Id, notification);
             UpdateModel(this, new UpdateDefaultModelValues { Model = model });
             await Save(() => DefaultDownloadManagement.UpdateItem(model));
             new Thread(() =>
@@ -275,13 +275,13 @@ namespace BRAVANIA.FENTEFEN.Solutions
                 File.Move(Path.Combine(FileSystem.CacheDirectory, model.TempName), path.FilePath, true);
 
                 // The completion notice takes the place of the item's progress notification.
-                var notification = new NotificationCompat.Builder(MainActivity._MainActivity, "ManualDownload")
+                var notification = new NotificationCompat.Builder(this, "ManualDownload")
                                 .SetContentTitle("Download completed").SetContentText(path.FileName)
                                 .SetColor(Color.Rgb(249, 249, 249))
                                 .SetSmallIcon(Resource.Mipmap.downloadericonfinished)
                                 .SetShowWhen(false)
                                 .Build();
-                ((NotificationManager)MainActivity._MainActivity.GetSystemService(Context.NotificationService)).Notify(model.Id, notification);
+                ((NotificationManager)GetSystemService(Context.NotificationService)).Notify(model.Id, notification);
 
                 await Save(() => DownloadedFileManagement.AddItem(
                     new()
@@ -332,7 +332,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
 
         void CancelNotification(int id)
         {
-            ((NotificationManager)MainActivity._MainActivity.GetSystemService(Context.NotificationService)).Cancel(id);
+            ((NotificationManager)GetSystemService(Context.NotificationService)).Cancel(id);
         }
 
         /// <summary>

@@ -1,27 +1,24 @@
 using BRAVANIA.FENTEFEN.Libraries;
 using BRAVANIA.FENTEFEN.Solutions;
+using System.Globalization;
 
 namespace BRAVANIA.FENTEFEN.Solutions
 {
     /// <summary>
     /// Persists finished downloads to DownloadedList.fentefen using the same read-all and
-    /// rewrite-all scheme and the same flag waiting as the queue store.
+    /// rewrite-all scheme and the same locks as the queue store.
     /// </summary>
     public class DownloadedFileManagement
     {
-        static bool IsWriting;
-        static bool IsReading;
+        /// <summary>
+        /// The file is used one caller at a time (Access), and AddItem and DeleteItem read, change
+        /// and write the list one at a time (Changing), so no entry is lost.
+        /// </summary>
+        static readonly FileLock Access = new(), Changing = new();
 
         public static async Task WriteList(List<DownloadedFileModel> list)
         {
-            if (IsReading)
-            {
-                do
-                {
-                    await Task.Delay(100);
-                } while (IsReading);
-            }
-            IsWriting = true;
+            using var access = await Access.WaitAsync();
             await Task.Delay(10);
             // Save data of List in FENTEFEN file
             FileStream fileStreamForWrite = null;
@@ -54,25 +51,19 @@ namespace BRAVANIA.FENTEFEN.Solutions
                         DownloadedFileModel.DownloadMode.Queue => "Queue",
                         _ => "Free"
                     });
-                    writer.Write(fentefen.CreatedDate.ToString());
-                    writer.Write(fentefen.DownloadedDate.ToString());
+                    // Dates are written and parsed in the invariant culture, so a change of the
+                    // device's culture does not break the parse.
+                    writer.Write(fentefen.CreatedDate.ToString(CultureInfo.InvariantCulture));
+                    writer.Write(fentefen.DownloadedDate.ToString(CultureInfo.InvariantCulture));
                 }
                 writer.Close();
                 fileStreamForWrite.Close();
             }
-            IsWriting = false;
             await Task.Delay(10);
         }
         public static async Task<List<DownloadedFileModel>> ReadList()
         {
-            if (IsWriting)
-            {
-                do
-                {
-                    await Task.Delay(100);
-                } while (IsWriting);
-            }
-            IsReading = true;
+            using var access = await Access.WaitAsync();
             await Task.Delay(10);
             // Read data of List in FENTEFEN file
             List<DownloadedFileModel> myData = new List<DownloadedFileModel>();
@@ -105,8 +96,8 @@ namespace BRAVANIA.FENTEFEN.Solutions
                                 "Queue" => DownloadedFileModel.DownloadMode.Queue,
                                 _ => DownloadedFileModel.DownloadMode.Free
                             };
-                            model.CreatedDate = Convert.ToDateTime(reader.ReadString());
-                            model.DownloadedDate = Convert.ToDateTime(reader.ReadString());
+                            model.CreatedDate = Convert.ToDateTime(reader.ReadString(), CultureInfo.InvariantCulture);
+                            model.DownloadedDate = Convert.ToDateTime(reader.ReadString(), CultureInfo.InvariantCulture);
                             myData.Add(model);
                         }
                     }
@@ -114,20 +105,12 @@ namespace BRAVANIA.FENTEFEN.Solutions
                     fileStreamForRead.Close();
                 }
             }
-            IsReading = false;
             await Task.Delay(10);
             return myData;
         }
         public static async Task<int> Count()
         {
-            if (IsWriting)
-            {
-                do
-                {
-                    await Task.Delay(100);
-                } while (IsWriting);
-            }
-            IsReading = true;
+            using var access = await Access.WaitAsync();
             await Task.Delay(10);
             if (File.Exists(Path.Combine(FileSystem.AppDataDirectory, "DownloadedList.fentefen")))
             {
@@ -143,12 +126,10 @@ namespace BRAVANIA.FENTEFEN.Solutions
                     int count = Convert.ToInt16(reader.ReadString());
                     reader.Close();
                     fileStreamForRead.Close();
-                    IsReading = false;
                     await Task.Delay(10);
                     return count;
                 }
             }
-            IsReading = false;
             await Task.Delay(10);
             return 0;
         }
@@ -158,6 +139,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
         /// </summary>
         public static async Task AddItem(DownloadedFileModel model)
         {
+            using var change = await Changing.WaitAsync();
             var readList = await ReadList();
             model.Id = 0;
             if (readList.Count > 0)
@@ -188,6 +170,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
         /// </summary>
         public static async Task DeleteItem(int id)
         {
+            using var change = await Changing.WaitAsync();
             var readList = await ReadList();
             if (readList.Find(x => x.Id == id) != null)
             {

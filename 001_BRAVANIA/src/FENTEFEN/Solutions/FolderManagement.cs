@@ -148,17 +148,23 @@ namespace BRAVANIA.FENTEFEN.Solutions
         }
 
         /// <summary>
-        /// Builds the path from the name and category. Nothing happens when no file is there.
+        /// Builds the path from the name and category, with the folders GetPath uses. Nothing
+        /// happens when no file is there.
         /// </summary>
         public static void DeleteFile(string filename, string fileextention)
         {
             if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
-                if (File.Exists(Environment.ExternalStorageDirectory.AbsolutePath.ToString() + "/" + Environment.DirectoryDownloads + "/" +
-                    GetFileRoudAndIcon.GetFileRoud(fileextention) + "/" + filename))
+                string folder = GetFileRoudAndIcon.GetFileRoud(fileextention) switch
                 {
-                    File.Delete(Environment.ExternalStorageDirectory.AbsolutePath.ToString() + "/" + Environment.DirectoryDownloads + "/" +
-                        GetFileRoudAndIcon.GetFileRoud(fileextention) + "/" + filename);
+                    "Image" => Environment.DirectoryPictures,
+                    "Video" => Environment.DirectoryMovies,
+                    "Music" => Environment.DirectoryMusic,
+                    _ => Environment.DirectoryDownloads
+                };
+                if (File.Exists(Environment.ExternalStorageDirectory.AbsolutePath.ToString() + "/" + folder + "/" + filename))
+                {
+                    File.Delete(Environment.ExternalStorageDirectory.AbsolutePath.ToString() + "/" + folder + "/" + filename);
                 }
             }
             else

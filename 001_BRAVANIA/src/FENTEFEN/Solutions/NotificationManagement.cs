@@ -12,12 +12,12 @@ public class NotificationManagement
     /// </summary>
     public static void UpdateNotification(ProgressValues values, string filename, int Notification_Id, bool KeepGoing = true, string NotificationChannel = "ManualDownload")
     {
-        var intent = new Android.Content.Intent(MainActivity._MainActivity, typeof(MainActivity));
+        var intent = new Android.Content.Intent(AndroidApp.Context, typeof(MainActivity));
         // Request code 0 with no update flag, so every call shares one PendingIntent that opens
         // MainActivity.
-        var pIntent = Android.App.PendingIntent.GetActivity(MainActivity._MainActivity, 0, intent, Android.App.PendingIntentFlags.Immutable);
+        var pIntent = Android.App.PendingIntent.GetActivity(AndroidApp.Context, 0, intent, Android.App.PendingIntentFlags.Immutable);
 
-        var bigView = new RemoteViews(MainActivity._MainActivity.PackageName, Resource.Layout.notificationS);
+        var bigView = new RemoteViews(AndroidApp.Context.PackageName, Resource.Layout.notificationS);
         bigView.SetTextViewText(Resource.Id.Fentefen_Title, filename);
         bigView.SetTextViewText(Resource.Id.Fentefen_Process_Size, " "
             + SizeFormant(values.DownloadedLength) + " / " + SizeFormant(values.FileLength));
@@ -26,7 +26,7 @@ public class NotificationManagement
         bigView.SetTextViewText(Resource.Id.Fentefen_Process_Speed, SpeedFormat(values.Speed));
         bigView.SetTextViewText(Resource.Id.Fentefen_Process_TimeLeft, TimeFormat(values.TimeLeft));
 
-        var n = new NotificationCompat.Builder(MainActivity._MainActivity, NotificationChannel)
+        var n = new NotificationCompat.Builder(AndroidApp.Context, NotificationChannel)
             .SetContentTitle($"({values.ProgressPercentage}%) {filename}")
             .SetCustomBigContentView(bigView)
             .SetColor(Android.Graphics.Color.Rgb(249, 249, 249))
@@ -35,7 +35,7 @@ public class NotificationManagement
             .SetContentIntent(pIntent)
             .SetOngoing(KeepGoing).Build();
 
-        var NotificationManager = (Android.App.NotificationManager)MainActivity._MainActivity.GetSystemService(Android.App.Service.NotificationService);
+        var NotificationManager = (Android.App.NotificationManager)AndroidApp.Context.GetSystemService(Android.App.Service.NotificationService);
         NotificationManager.Notify(Notification_Id, n);
     }
 

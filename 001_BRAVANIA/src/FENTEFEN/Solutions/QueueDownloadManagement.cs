@@ -1,4 +1,5 @@
 using BRAVANIA.FENTEFEN.Libraries;
+using System.Globalization;
 
 namespace BRAVANIA.FENTEFEN.Solutions
 {
@@ -9,11 +10,10 @@ namespace BRAVANIA.FENTEFEN.Solutions
     public class QueueDownloadManagement
     {
         /// <summary>
-        /// These flags make writers wait while a read is running and readers wait while a write is
-        /// running; they are plain static fields shared by every caller.
+        /// WriteList, ReadList and Count use the file one at a time (Access), and the changes below
+        /// read, change and write the list one at a time (Changing), so no change is lost.
         /// </summary>
-        static bool IsWriting;
-        static bool IsReading;
+        static readonly FileLock Access = new(), Changing = new();
 
         /// <summary>
         /// Rewrites the queue file from scratch; the field order written here must match the order
@@ -21,14 +21,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
         /// </summary>
         public static async Task WriteList(List<QueueModel> list)
         {
-            if (IsReading)
-            {
-                do
-                {
-                    await Task.Delay(100);
-                } while (IsReading);
-            }
-            IsWriting = true;
+            using var access = await Access.WaitAsync();
             await Task.Delay(10);
             // Save data of List in FENTEFEN file
             FileStream fileStreamForWrite = null;
@@ -69,14 +62,13 @@ namespace BRAVANIA.FENTEFEN.Solutions
                         _ => "Error"
                     });
                     writer.Write(fentefen.ErrorText);
-                    // The date is written with the current culture's format, and ReadList parses
-                    // it with the same culture, so both must run under the same culture setting.
-                    writer.Write(fentefen.CreatedDate.ToString());
+                    // The date is written and parsed in the invariant culture, so a change of the
+                    // device's culture does not break the parse.
+                    writer.Write(fentefen.CreatedDate.ToString(CultureInfo.InvariantCulture));
                 }
                 writer.Close();
                 fileStreamForWrite.Close();
             }
-            IsWriting = false;
             await Task.Delay(10);
         }
         /// <summary>
@@ -85,14 +77,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
         /// </summary>
         public static async Task<List<QueueModel>> ReadList(int? id = 0)
         {
-            if (IsWriting)
-            {
-                do
-                {
-                    await Task.Delay(100);
-                } while (IsWriting);
-            }
-            IsReading = true;
+            using var access = await Access.WaitAsync();
             await Task.Delay(10);
 
             // Read data of List in FENTEFEN file
@@ -134,7 +119,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
                                 _ => QueueModel.DownloadStatus.Error
                             };
                             model.ErrorText = reader.ReadString();
-                            model.CreatedDate = Convert.ToDateTime(reader.ReadString());
+                            model.CreatedDate = Convert.ToDateTime(reader.ReadString(), CultureInfo.InvariantCulture);
                             myData.Add(model);
                             if (model.Id == id)
                             {
@@ -142,7 +127,6 @@ namespace BRAVANIA.FENTEFEN.Solutions
                                 // path waits.
                                 reader.Close();
                                 fileStreamForRead.Close();
-                                IsReading = false;
                                 return myData;
                             }
                         }
@@ -151,7 +135,6 @@ namespace BRAVANIA.FENTEFEN.Solutions
                     fileStreamForRead.Close();
                 }
             }
-            IsReading = false;
             await Task.Delay(10);
             return myData;
         }
@@ -161,14 +144,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
         /// </summary>
         public static async Task<int> Count()
         {
-            if (IsWriting)
-            {
-                do
-                {
-                    await Task.Delay(100);
-                } while (IsWriting);
-            }
-            IsReading = true;
+            using var access = await Access.WaitAsync();
             await Task.Delay(10);
             if (File.Exists(Path.Combine(FileSystem.AppDataDirectory, "QueueDownloadingList.fentefen")))
             {
@@ -184,12 +160,10 @@ namespace BRAVANIA.FENTEFEN.Solutions
                     int count = Convert.ToInt16(reader.ReadString());
                     reader.Close();
                     fileStreamForRead.Close();
-                    IsReading = false;
                     await Task.Delay(10);
                     return count;
                 }
             }
-            IsReading = false;
             await Task.Delay(10);
             return 0;
         }
@@ -199,6 +173,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
         /// </summary>
         public static async Task DeleteItem(int id)
         {
+            using var change = await Changing.WaitAsync();
             var readList = await ReadList();
             if (readList.Find(x => x.Id == id) != null)
             {
@@ -220,6 +195,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
         /// </summary>
         public static async Task AddItem(QueueModel model)
         {
+            using var change = await Changing.WaitAsync();
             var readList = await ReadList();
             // The extension is the text after the last dot; a name with no dot yields the whole
             // name.
@@ -298,6 +274,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
         /// </summary>
         public static async Task UpdateItem(QueueModel model)
         {
+            using var change = await Changing.WaitAsync();
             var readList = await ReadList();
             if (readList.Find(x => x.Id == model.Id) != null)
             {
@@ -312,6 +289,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
         /// </summary>
         public static async Task ChangeStatus()
         {
+            using var change = await Changing.WaitAsync();
             var readList = await ReadList();
             for (int i = 0; i < readList.Count; i++)
             {

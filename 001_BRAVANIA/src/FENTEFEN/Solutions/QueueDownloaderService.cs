@@ -69,7 +69,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
 
             IsServiceRunning = true;
             //Notification
-            var notification = new NotificationCompat.Builder(MainActivity._MainActivity, "QueueDownload")
+            var notification = new NotificationCompat.Builder(this, "QueueDownload")
                             .SetContentTitle("Preparing to download")
                             .SetColor(Color.Rgb(249, 249, 249))
                             .SetSmallIcon(Resource.Mipmap.downloadericonnotification)
@@ -101,6 +101,9 @@ namespace BRAVANIA.FENTEFEN.Solutions
                 // download at once.
                 downloader.StopDownloading();
                 models = await QueueDownloadManagement.ReadList(0);
+                // A service stopped meanwhile picks nothing.
+                if (IsStoped)
+                    return;
 
                 if (models.Count > 0)
                 {
@@ -122,10 +125,11 @@ namespace BRAVANIA.FENTEFEN.Solutions
                     downloader.FilePath = Path.Combine(FileSystem.CacheDirectory, model.TempName);
                     if (CheckNetwork)
                     {
-                        // An item already at 100% skips the download and goes straight to
-                        // completion. This happens after a failed move, because the catch path
-                        // stores the item with ProgressPercent 100.
-                        if (model.ProgressPercent == 100)
+                        // An item already at 100% whose file is still in the cache skips the
+                        // download and goes straight to completion. This happens after a failed
+                        // move, because the catch path stores the item with ProgressPercent 100;
+                        // without the file it downloads again.
+                        if (model.ProgressPercent == 100 && File.Exists(downloader.FilePath))
                         {
                             Downloader_OnComplete(downloader, new DownloadCompleteValues
                             {
@@ -147,10 +151,10 @@ namespace BRAVANIA.FENTEFEN.Solutions
                 else
                 {
                     //No file in queue -> final notification
-                    var resultIntent = new Intent(MainActivity._MainActivity, typeof(MainActivity));
+                    var resultIntent = new Intent(this, typeof(MainActivity));
                     // Immutable is required for PendingIntent on Android 12 and later.
-                    var resultPendingIntent = PendingIntent.GetActivity(MainActivity._MainActivity, 0, resultIntent, PendingIntentFlags.Immutable);
-                    var _notification = new NotificationCompat.Builder(MainActivity._MainActivity, "QueueDownload")
+                    var resultPendingIntent = PendingIntent.GetActivity(this, 0, resultIntent, PendingIntentFlags.Immutable);
+                    var _notification = new NotificationCompat.Builder(this, "QueueDownload")
                                     .SetContentTitle("There is no file in queue for download")
                                     .SetColor(Color.Rgb(249, 249, 249))
                                     .SetSmallIcon(Resource.Mipmap.downloadericonnotification)
@@ -158,7 +162,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
                                     .SetShowWhen(false)
                                     .SetContentIntent(resultPendingIntent)
                                     .Build();
-                    var manager = (NotificationManager)MainActivity._MainActivity.GetSystemService(Context.NotificationService);
+                    var manager = (NotificationManager)GetSystemService(Context.NotificationService);
                     // The empty-queue notice uses its own id 5000, so cancelling 2000 does not
                     // remove it.
                     manager.Notify(5000, _notification);
@@ -173,23 +177,29 @@ namespace BRAVANIA.FENTEFEN.Solutions
             });
             thread.Start();
         }
+        bool IsWaitingForNetwork;
+
         void OnConnectivityChanged()
         {
             if (!CheckNetwork)
             {
+                // One thread waits for the network, however many progress events see it lost.
+                if (IsWaitingForNetwork)
+                    return;
+                IsWaitingForNetwork = true;
                 //If download was interrupted because of network problem this thread will be runned
                 Thread thread = new Thread(() =>
                 {
                     if (downloader.IsDownloaderWorking)
                         downloader.StopDownloading();
-                    var notification = new NotificationCompat.Builder(MainActivity._MainActivity, "QueueDownload")
+                    var notification = new NotificationCompat.Builder(this, "QueueDownload")
                                         .SetContentTitle(model.FileName).SetContentText("Waiting for network...")
                                         .SetColor(Color.Rgb(44, 44, 44))
                                         .SetSmallIcon(Resource.Mipmap.downloadericonnotification)
 
                                         .SetShowWhen(false)
                                         .Build();
-                    var manager = (NotificationManager)MainActivity._MainActivity.GetSystemService(Context.NotificationService);
+                    var manager = (NotificationManager)GetSystemService(Context.NotificationService);
                     manager.Notify(2000, notification);
                     // Polls every second until online, then pauses another 5 seconds before
                     // resuming.
@@ -198,6 +208,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
                         Thread.Sleep(1000);
                     } while (!CheckNetwork);
                     Thread.Sleep(5000);
+                    IsWaitingForNetwork = false;
                     // Resumes only if the downloader is not already running, so a second transfer
                     // is not started.
                     if (!downloader.IsDownloaderWorking)
@@ -278,14 +289,14 @@ namespace BRAVANIA.FENTEFEN.Solutions
                 File.Move(Path.Combine(FileSystem.CacheDirectory, model.TempName), path.FilePath, true);
 
                 //Notification
-                var notification = new NotificationCompat.Builder(MainActivity._MainActivity, "QueueDownload")
+                var notification = new NotificationCompat.Builder(this, "QueueDownload")
                                 .SetContentTitle("Download completed").SetContentText(path.FileName)
                                 .SetColor(Color.Rgb(249, 249, 249))
                                 .SetSmallIcon(Resource.Mipmap.downloadericonfinished)
 
                                 .SetShowWhen(false)
                                 .Build();
-                var manager = (NotificationManager)MainActivity._MainActivity.GetSystemService(Context.NotificationService);
+                var manager = (NotificationManager)GetSystemService(Context.NotificationService);
                 // A per-item id keeps this notice from being replaced by the next item's progress
                 // on 2000.
                 manager.Notify(2000 + model.Id, notification);
@@ -311,14 +322,14 @@ namespace BRAVANIA.FENTEFEN.Solutions
             }
             catch (Exception ex)
             {
-                var notification = new NotificationCompat.Builder(MainActivity._MainActivity, "QueueDownload")
+                var notification = new NotificationCompat.Builder(this, "QueueDownload")
                                 .SetContentTitle("Download error").SetContentText(ex.Message)
                                 .SetColor(Color.Rgb(249, 249, 249))
                                 .SetSmallIcon(Resource.Mipmap.downloadericonerror)
 
                                 .SetShowWhen(false)
                                 .Build();
-                var manager = (NotificationManager)MainActivity._MainActivity.GetSystemService(Context.NotificationService);
+                var manager = (NotificationManager)GetSystemService(Context.NotificationService);
                 manager.Notify(2000 + model.Id, notification);
                 // Row goes up by only one here. ProgressPercent is already 100, so the next
                 // attempt retries the move without downloading again.
@@ -358,7 +369,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
             // UpdateNotification just posted.
             if (!IsServiceRunning)
             {
-                var manager = (NotificationManager)MainActivity._MainActivity.GetSystemService(Context.NotificationService);
+                var manager = (NotificationManager)GetSystemService(Context.NotificationService);
                 manager.Cancel(2000);
             }
         }
@@ -382,7 +393,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
                     await QueueDownloadManagement.UpdateItem(model);
             }
             catch { }
-            var manager = (NotificationManager)MainActivity._MainActivity.GetSystemService(Context.NotificationService);
+            var manager = (NotificationManager)GetSystemService(Context.NotificationService);
             manager.Cancel(2000);
             StopForeground(true);
             StopSelf();

@@ -29,7 +29,7 @@ public class QueueTimerService : Service
     public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
     {
         IsServiceRunning = true;
-        var notify = new NotificationCompat.Builder(MainActivity._MainActivity, "QueueDownload").
+        var notify = new NotificationCompat.Builder(this, "QueueDownload").
             SetContentTitle("Queue timer").
                 SetColor(Color.Rgb(249, 249, 249)).
                 SetSmallIcon(Resource.Drawable.ic_queue_notify).
@@ -51,16 +51,16 @@ public class QueueTimerService : Service
 
     private void Timer()
     {
-        var notificationLayout = new RemoteViews(MainActivity._MainActivity.PackageName, Resource.Layout.notification_queue);
+        var notificationLayout = new RemoteViews(PackageName, Resource.Layout.notification_queue);
         // Request codes 0, 1 and 2 keep these PendingIntents apart, since Stop and Start differ
         // only by action.
         var main_bi = PendingIntent.GetActivity(this, 0, new Intent(this, typeof(MainActivity)), PendingIntentFlags.Immutable);
 
-        var stop_i = new Intent(MainActivity._MainActivity, typeof(NotificationClick));
+        var stop_i = new Intent(this, typeof(NotificationClick));
         stop_i.SetAction("Stop");
         var stop_bi = PendingIntent.GetBroadcast(this, 1, stop_i, PendingIntentFlags.Immutable);
 
-        var start_i = new Intent(MainActivity._MainActivity, typeof(NotificationClick));
+        var start_i = new Intent(this, typeof(NotificationClick));
         start_i.SetAction("Start");
         var start_bi = PendingIntent.GetBroadcast(this, 2, start_i, PendingIntentFlags.Immutable);
 
@@ -71,19 +71,19 @@ public class QueueTimerService : Service
         {
             AppSetting.UpdateData();
             Thread.Sleep(1000);
-            do
+            while (TimerTick)
             {
                 // With neither clock set, the queue is kept running all the time.
                 if (AppSetting.QueueStartClock || AppSetting.QueueStopClock)
                 {
                     if (!QueueDownloaderService.IsServiceRunning)
                     {
-                        // Hours are compared within one day only, so a window that crosses
-                        // midnight (e.g. start 22:00, stop 02:00) never counts as inside.
-                        if (IsInStartTime() && IsBeforStopTime())
+                        // A window that crosses midnight (e.g. start 22:00, stop 02:00) is open
+                        // after its start time or before its stop time.
+                        if (CrossesMidnight ? IsInStartTime() || IsBeforStopTime() : IsInStartTime() && IsBeforStopTime())
                         {
                             StartService(new Intent(this, typeof(QueueDownloaderService)));
-                            var notify = new NotificationCompat.Builder(MainActivity._MainActivity, "QueueDownload").
+                            var notify = new NotificationCompat.Builder(this, "QueueDownload").
                                 SetContentTitle("Queue timer").
                                 SetContentText("Service has been started").
                                 SetCustomBigContentView(notificationLayout).
@@ -91,14 +91,14 @@ public class QueueTimerService : Service
                                 SetSmallIcon(Resource.Drawable.ic_queue_notify).
                                 SetShowWhen(false).
                                 SetOngoing(true).Build();
-                            ((NotificationManager)MainActivity._MainActivity.GetSystemService(NotificationService)).Notify(3000, notify);
+                            ((NotificationManager)GetSystemService(NotificationService)).Notify(3000, notify);
                         }
                         else
                         {
                             var time = "";
                             time += AppSetting.StartHour.ToString().Length == 1 ? $"0{AppSetting.StartHour} : " : AppSetting.StartHour.ToString() + " : ";
                             time += AppSetting.StartMinute.ToString().Length == 1 ? $"0{AppSetting.StartMinute}" : AppSetting.StartMinute.ToString();
-                            var notify = new NotificationCompat.Builder(MainActivity._MainActivity, "QueueDownload").
+                            var notify = new NotificationCompat.Builder(this, "QueueDownload").
                                 SetContentTitle("Queue timer").
                                 SetContentText("Download will start at " + time).
                                 SetColor(Color.Rgb(249, 249, 249)).
@@ -106,14 +106,14 @@ public class QueueTimerService : Service
                                 SetCustomBigContentView(notificationLayout).
                                 SetShowWhen(false).
                                 SetOngoing(true).Build();
-                            ((NotificationManager)MainActivity._MainActivity.GetSystemService(NotificationService)).Notify(3000, notify);
+                            ((NotificationManager)GetSystemService(NotificationService)).Notify(3000, notify);
                         }
                     }
                     else if (AppSetting.QueueStopClock)
                     {
-                        // Once the stop time has passed, the downloader is stopped; the next tick
+                        // Once the window has closed, the downloader is stopped; the next tick
                         // starts it again only if the window is open.
-                        if (!IsBeforStopTime())
+                        if (CrossesMidnight ? !IsInStartTime() && !IsBeforStopTime() : !IsBeforStopTime())
                         {
                             QueueDownloaderService.QueueDownloader.StopService();
                         }
@@ -122,7 +122,7 @@ public class QueueTimerService : Service
                             var time = "";
                             time += AppSetting.StopHour.ToString().Length == 1 ? $"0{AppSetting.StopHour} : " : AppSetting.StopHour.ToString() + " : ";
                             time += AppSetting.StopMinute.ToString().Length == 1 ? $"0{AppSetting.StopMinute}" : AppSetting.StopMinute.ToString();
-                            var notify = new NotificationCompat.Builder(MainActivity._MainActivity, "QueueDownload").
+                            var notify = new NotificationCompat.Builder(this, "QueueDownload").
                                 SetContentTitle("Queue timer").
                                 SetContentText("Download will stop at " + time).
                                 SetColor(Color.Rgb(249, 249, 249)).
@@ -130,12 +130,12 @@ public class QueueTimerService : Service
                                 SetSmallIcon(Resource.Drawable.ic_pause).
                                 SetShowWhen(false).
                                 SetOngoing(true).Build();
-                            ((NotificationManager)MainActivity._MainActivity.GetSystemService(NotificationService)).Notify(3000, notify);
+                            ((NotificationManager)GetSystemService(NotificationService)).Notify(3000, notify);
                         }
                     }
                     else
                     {
-                        var notify = new NotificationCompat.Builder(MainActivity._MainActivity, "QueueDownload").
+                        var notify = new NotificationCompat.Builder(this, "QueueDownload").
                             SetContentTitle("Queue timer").
                             SetContentText("Queue won't stop").
                             SetColor(Color.Rgb(249, 249, 249)).
@@ -143,7 +143,7 @@ public class QueueTimerService : Service
                             SetSmallIcon(Resource.Drawable.ic_pause).
                             SetShowWhen(false).
                             SetOngoing(true).Build();
-                        ((NotificationManager)MainActivity._MainActivity.GetSystemService(NotificationService)).Notify(3000, notify);
+                        ((NotificationManager)GetSystemService(NotificationService)).Notify(3000, notify);
                     }
                     // Reloads the settings each tick so changes the user makes take effect without
                     // restarting the service.
@@ -155,7 +155,7 @@ public class QueueTimerService : Service
                     {
                         StartService(new Intent(this, typeof(QueueDownloaderService)));
                     }
-                    var notify = new NotificationCompat.Builder(MainActivity._MainActivity, "QueueDownload").
+                    var notify = new NotificationCompat.Builder(this, "QueueDownload").
                                 SetContentTitle("Queue timer").
                                 SetContentText("Service has been started").
                                 SetCustomBigContentView(notificationLayout).
@@ -163,15 +163,26 @@ public class QueueTimerService : Service
                                 SetSmallIcon(Resource.Drawable.ic_queue_notify).
                                 SetShowWhen(false).
                                 SetOngoing(true).Build();
-                    ((NotificationManager)MainActivity._MainActivity.GetSystemService(NotificationService)).Notify(3000, notify);
+                    ((NotificationManager)GetSystemService(NotificationService)).Notify(3000, notify);
                     AppSetting.UpdateData();
                 }
-                // The loop runs until OnDestroy clears TimerTick, so it can finish one more tick
-                // after destroy.
+                // The loop runs until OnDestroy clears TimerTick; a tick that begins after that
+                // does not run.
                 Thread.Sleep(3000);
-            }while(TimerTick);
+            }
         })
         { IsBackground = true }.Start();
+    }
+    /// <summary>
+    /// True when both clocks are on and the start time comes after the stop time in the day.
+    /// </summary>
+    private bool CrossesMidnight
+    {
+        get
+        {
+            return AppSetting.QueueStartClock && AppSetting.QueueStopClock &&
+                AppSetting.StartHour * 60 + AppSetting.StartMinute > AppSetting.StopHour * 60 + AppSetting.StopMinute;
+        }
     }
     /// <summary>
     /// The start time counts as reached from the set minute onward; with no start clock it is
@@ -232,7 +243,7 @@ public class QueueTimerService : Service
         if (QueueDownloaderService.IsServiceRunning)
         { QueueDownloaderService.QueueDownloader.StopService(); }
         IsServiceRunning = false;
-        var manager = (NotificationManager)MainActivity._MainActivity.GetSystemService(NotificationService);
+        var manager = (NotificationManager)GetSystemService(NotificationService);
         manager.Cancel(3000); manager.Cancel(2000);
         await QueueDownloadManagement.ChangeStatus();
         OnStatusChange(this, null);

@@ -68,7 +68,9 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                 {
                     IsInSelectionMode = list[0].SelectionMode;
                 }
-                list.Clear();
+                // The new rows are built here and put in place on the dispatcher, so a render
+                // never meets a half-filled list.
+                List<DownloadsViewPage> rows = new();
                 var Read = await DefaultDownloadManagement.ReadList(0);
                 // Sorting: Size and Progress put the largest first, and Name is ascending. Any
                 // other order shows the newest CreatedDate first.
@@ -99,7 +101,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                         Seleted = items.Find(x => x.ID == item.Id).Selected;
                     }
 
-                    list.Add(new DownloadsViewPage
+                    rows.Add(new DownloadsViewPage
                     {
                         model = item,
                         SelectionMode = IsInSelectionMode,
@@ -109,6 +111,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                 items.Clear();
                 await InvokeAsync(() =>
                 {
+                    list = rows;
                     // The buttons are shown only when a restored row is selected and hidden only
                     // when the list is empty. A non-empty list with nothing selected leaves them
                     // as they were.
@@ -288,9 +291,10 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                     {
                         for (int i = 0; i < MyList.Count; i++)
                         {
-                            // The row is removed from the view before any storage work. A running
-                            // download is stopped and given 300 ms before its record is deleted.
-                            list.Remove(list.Find(x => x.ID == MyList[i].ID));
+                            // The row is removed from the view, on the dispatcher, before any
+                            // storage work. A running download is stopped and given 300 ms before
+                            // its record is deleted.
+                            await InvokeAsync(() => list.Remove(list.Find(x => x.ID == MyList[i].ID)));
                             if (DefaultDownloaderService.IsServiceRunning)
                             {
                                 DefaultDownloaderService.DefaultDownloader.StopItemToDownload(MyList[i].ID);
@@ -489,7 +493,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                             // download's fields with status InQueue and no error text, and it gets
                             // no Id from here. The download record is deleted only after the queue
                             // add completes.
-                            list.Remove(list.Find(x => x.ID == Mylist[i].model.Id));
+                            await InvokeAsync(() => list.Remove(list.Find(x => x.ID == Mylist[i].model.Id)));
                             await QueueDownloadManagement.AddItem(new QueueModel
                             {
                                 CreatedDate = Mylist[i].model.CreatedDate,

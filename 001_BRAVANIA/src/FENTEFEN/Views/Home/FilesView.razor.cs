@@ -53,14 +53,16 @@ namespace BRAVANIA.FENTEFEN.Views.Home
             Thread thr = new(async () =>
             {
                 // Every row carries the same SelectionMode flag. The first row is read before the
-                // list is cleared so that a reload stays in selection mode.
+                // list is replaced so that a reload stays in selection mode.
                 bool IsInSelectionMode = false;
                 if (list.Count > 0)
                 {
                     IsInSelectionMode = list[0].SelectionMode;
 
                 }
-                list.Clear();
+                // The new rows are built here and put in place on the dispatcher, so a render or a
+                // pointer handler never meets a half-filled list.
+                List<FilesViewPage> rows = new();
                 var dd = await DownloadedFileManagement.ReadList();
                 var Order = Home._Home.GetOrder();
                 // Size sorts largest first and Name sorts A to Z. Any other order falls back to
@@ -82,7 +84,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                 {
                     // A row comes back selected only if its id was recorded in items by an earlier
                     // pointer-up. Unknown ids start unselected.
-                    list.Add(new FilesViewPage
+                    rows.Add(new FilesViewPage
                     {
                         model = item,
                         SelectionMode = IsInSelectionMode,
@@ -94,6 +96,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                 items.Clear();
                 await InvokeAsync(() =>
                 {
+                    list = rows;
                     if (list.Count > 0)
                     {
                         if (list.FindAll(x => x.Selected).Count > 0)
@@ -269,7 +272,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                     {
                         for (int i = 0; i < MyList.Count; i++)
                         {
-                            list.Remove(list.Find(x => x.ID == MyList[i].ID));
+                            await InvokeAsync(() => list.Remove(list.Find(x => x.ID == MyList[i].ID)));
                             await DownloadedFileManagement.DeleteItem(MyList[i].ID);
                         }
                         await InvokeAsync(() =>

@@ -8,7 +8,7 @@ using BRAVANIA.FENTEFEN.Views.Shared;
 
 namespace BRAVANIA.FENTEFEN.Views.Home
 {
-    public partial class Home : ComponentBase
+    public partial class Home : ComponentBase, IDisposable
     {
         public static Home _Home;
         private HomePage _HomePage;
@@ -33,10 +33,8 @@ namespace BRAVANIA.FENTEFEN.Views.Home
             AddList.StartAction = () => UpdateDefaultList();
             AddList.QueueAction = () => UpdateQueueList();
 
-            // The event is static and subscribed in the constructor. InvokeAsync moves
-            // StateHasChanged onto the renderer's dispatcher, because the event can be raised from
-            // a service thread.
-            QueueTimerService.OnStatusChange += (o, e) => InvokeAsync(() => StateHasChanged());
+            // The event is static and subscribed in the constructor; Dispose unsubscribes it.
+            QueueTimerService.OnStatusChange += StatusChanged;
 
             RouteLayout.OnBackClicked = () =>
             {
@@ -80,32 +78,38 @@ namespace BRAVANIA.FENTEFEN.Views.Home
             {
                 FolderManagement.CreateFolders();
 
-                // These handlers are added only when permission is granted. They are added again
-                // each time OnInitialized runs.
-                DefaultDownloaderService.OnComplete += (o, e) =>
-                {
-                    // InvokeAsync is needed because completion is reported off the UI thread. Only
-                    // the Files list is refreshed here, since a completed download appears as a
-                    // file.
-                    _ = InvokeAsync(() =>
-                    {
-                        UpdateBodyButtonsText();
-                        if (_HomePage._BodyButtons.Files)
-                            FilesView._FilesView.UpdateList();
-                    });
-                };
-
-                QueueDownloaderService.OnComplete += (o, e) =>
-                {
-                    _ = InvokeAsync(() =>
-                    {
-                        UpdateBodyButtonsText();
-                        if (_HomePage._BodyButtons.Files)
-                            FilesView._FilesView.UpdateList();
-                    });
-                };
+                // These handlers are added only when permission is granted, once for each page,
+                // and Dispose removes them.
+                DefaultDownloaderService.OnComplete += DownloadCompleted;
+                QueueDownloaderService.OnComplete += DownloadCompleted;
             }
 		}
+
+        void StatusChanged(object o, EventArgs e)
+        {
+            // InvokeAsync moves StateHasChanged onto the renderer's dispatcher, because the event
+            // can be raised from a service thread.
+            InvokeAsync(() => StateHasChanged());
+        }
+
+        void DownloadCompleted(object o, int e)
+        {
+            // InvokeAsync is needed because completion is reported off the UI thread. Only the
+            // Files list is refreshed here, since a completed download appears as a file.
+            _ = InvokeAsync(() =>
+            {
+                UpdateBodyButtonsText();
+                if (_HomePage._BodyButtons.Files)
+                    FilesView._FilesView.UpdateList();
+            });
+        }
+
+        public void Dispose()
+        {
+            QueueTimerService.OnStatusChange -= StatusChanged;
+            DefaultDownloaderService.OnComplete -= DownloadCompleted;
+            QueueDownloaderService.OnComplete -= DownloadCompleted;
+        }
 
         protected override void OnAfterRender(bool firstRender)
         {

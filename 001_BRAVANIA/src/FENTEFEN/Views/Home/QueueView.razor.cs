@@ -73,6 +73,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                 {
                     InvokeAsync(() =>
                     {
+                        list.ForEach(x => x.Dispose());
                         list.Clear();
                         StateHasChanged();
                         UpdateList();
@@ -102,14 +103,14 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                 {
                     await InvokeAsync(Home._Home.HideMiddleButtons);
                 }
-                list.Clear();
-                // Rows are loaded in ascending Row order. RowMoveUp and RowMoveDown depend on this
-                // order when they search for a neighbour.
+                // The new rows are built here and put in place on the dispatcher, so a render or a
+                // tap never meets a half-filled list. Rows are loaded in ascending Row order.
+                List<QueueViewPage> rows = new();
                 foreach (QueueModel model in (await QueueDownloadManagement.ReadList(0)).OrderBy(qualavel => qualavel.Row).ToList())
                 {
                     // Selected is restored from items by matching ID. IDs not found in items come
                     // back unselected.
-                    list.Add(new()
+                    rows.Add(new()
                     {
                         model = model,
                         SelectionMode = IsInSelectionMode,
@@ -121,6 +122,9 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                 items.Clear();
                 await InvokeAsync(() =>
                 {
+                    // The old rows stop following the service before they are dropped.
+                    list.ForEach(x => x.Dispose());
+                    list = rows;
                     if (list.Count > 0)
                     {
                         if (list.FindAll(x => x.Selected).Count > 0)
@@ -300,9 +304,10 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                         bool IsServiceRunning = false;
                         for (int i = 0; i < MyList.Count; i++)
                         {
-                            // The row leaves the in-memory list before its file and record are
-                            // removed.
-                            list.Remove(list.Find(x => x.ID == MyList[i].ID));
+                            // The row leaves the in-memory list, on the dispatcher, before its file
+                            // and record are removed.
+                            await InvokeAsync(() => list.Remove(list.Find(x => x.ID == MyList[i].ID)));
+                            MyList[i].Dispose();
                             // If the row being deleted is the one downloading now, the timer
                             // service is stopped and given 300 ms before the temp file is deleted.
                             // The service is restarted once, after the whole loop.
@@ -324,6 +329,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                         // remains after the deletes.
                         await InvokeAsync(() =>
                         {
+                            list.ForEach(x => x.Dispose());
                             list.Clear();
                             StateHasChanged();
                             UpdateList();
@@ -402,6 +408,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                         items.Clear();
                         await InvokeAsync(() => 
                         {
+                            list.ForEach(x => x.Dispose());
                             list.Clear();
                             StateHasChanged();
                             IsSelectionMode();
@@ -441,11 +448,11 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                                 // unchanged.
                                 if (list.FindAll(x => x.model.Row < MyList[i].model.Row).Count > 0)
                                 {
-                                    // The list is in ascending Row order, so FindLast gives the
-                                    // nearest smaller Row. For example, with Rows 1, 2 and 5 and
-                                    // the selected row at 5, the neighbour is 2. After the swap
+                                    // The neighbour is the largest smaller Row; earlier swaps leave
+                                    // the list out of Row order. For example, with Rows 1, 2 and 5
+                                    // and the selected row at 5, the neighbour is 2. After the swap
                                     // the selected row has Row 2 and the neighbour has Row 5.
-                                    int row = list.FindLast(x => x.model.Row < MyList[i].model.Row).model.Row;
+                                    int row = list.FindAll(x => x.model.Row < MyList[i].model.Row).Max(x => x.model.Row);
                                     // The index is looked up by Row value, so Row values are
                                     // treated as unique.
                                     int index = list.FindIndex(x => x.model.Row == row);
@@ -490,7 +497,9 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                         items.Clear();
                         if (MyList.Count > 0)
                         {
-                            for (int i = 0; i < MyList.Count; i++)
+                            // The selected row furthest down moves first, so a selected row below
+                            // is not swapped back up.
+                            for (int i = MyList.Count - 1; i >= 0; i--)
                             {
                                 items.Add(new()
                                 {
@@ -499,10 +508,10 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                                 });
                                 if (list.FindAll(x => x.model.Row > MyList[i].model.Row).Count > 0)
                                 {
-                                    // The list is in ascending Row order, so Find gives the
-                                    // nearest larger Row. For example, with Rows 1, 3 and 4 and
-                                    // the selected row at 1, the two rows swap to 3 and 1.
-                                    int row = list.Find(x => x.model.Row > MyList[i].model.Row).model.Row;
+                                    // The neighbour is the smallest larger Row; earlier swaps leave
+                                    // the list out of Row order. For example, with Rows 1, 3 and 4
+                                    // and the selected row at 1, the two rows swap to 3 and 1.
+                                    int row = list.FindAll(x => x.model.Row > MyList[i].model.Row).Min(x => x.model.Row);
                                     int index = list.FindIndex(x => x.model.Row == row);
                                     list[index].model.Row = MyList[i].model.Row;
                                     MyList[i].model.Row = row;

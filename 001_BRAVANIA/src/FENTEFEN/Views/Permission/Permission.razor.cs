@@ -10,7 +10,7 @@ namespace BRAVANIA.FENTEFEN.Views.Permission;
 /// <summary>
 /// Storage permission request page
 /// </summary>
-public partial class Permission : ComponentBase
+public partial class Permission : ComponentBase, IDisposable
 {
     [Inject] private IJSRuntime Js { get; set; }
 
@@ -79,6 +79,14 @@ public partial class Permission : ComponentBase
     {
         MainActivity.TackPermission();
         StartLoop();
+    }
+
+    /// <summary>
+    /// Leaving the page ends the loop.
+    /// </summary>
+    public void Dispose()
+    {
+        LoopStatus = false;
     }
 
     PermissionPage permissionPage;

@@ -12,7 +12,7 @@ using static System.Net.Mime.MediaTypeNames;
 
 namespace BRAVANIA.FENTEFEN.Views.Search
 {
-    public partial class Search
+    public partial class Search : IDisposable
     {
         /// <summary>
         /// The constructor sets this, so it always refers to the newest instance.
@@ -62,25 +62,31 @@ namespace BRAVANIA.FENTEFEN.Views.Search
 
                 RouteLayout.Router.NavigationTo("/Home");
             });
-            DefaultDownloaderService.OnComplete += (o, e) =>
-            {
-                // Completion events can come from download threads, so the refresh is moved onto
-                // the component's dispatcher.
-                InvokeAsync(() => UpdateList());
-            };
-            QueueDownloaderService.OnComplete += (o, e) =>
-            {
-                InvokeAsync(() => UpdateList());
-            };
+            // The page stops listening when it is disposed.
+            DefaultDownloaderService.OnComplete += DownloadCompleted;
+            QueueDownloaderService.OnComplete += DownloadCompleted;
+        }
+
+        void DownloadCompleted(object o, int e)
+        {
+            // Completion events can come from download threads, so the refresh is moved onto
+            // the component's dispatcher.
+            InvokeAsync(() => UpdateList());
+        }
+
+        public void Dispose()
+        {
+            DefaultDownloaderService.OnComplete -= DownloadCompleted;
+            QueueDownloaderService.OnComplete -= DownloadCompleted;
         }
 
         public void UpdateList()
         {
-            // Reading the three tables runs on a background thread. The re-render is passed back
-            // through InvokeAsync.
+            // Reading the three tables runs on a background thread into a list of its own, which
+            // replaces the page's list on the dispatcher with the re-render.
             Thread thread = new(async () =>
             {
-                list.Clear();
+                List<SearchPage> list = new();
                 // Empty search text leaves the list empty, which shows the empty-search image.
                 if (SearchText.Length > 0)
                 {
@@ -159,7 +165,11 @@ namespace BRAVANIA.FENTEFEN.Views.Search
                             break;
                     }
                 }
-                await InvokeAsync(() => this.StateHasChanged());
+                await InvokeAsync(() =>
+                {
+                    this.list = list;
+                    this.StateHasChanged();
+                });
             })
             {
                 IsBackground = true
@@ -286,9 +296,9 @@ namespace BRAVANIA.FENTEFEN.Views.Search
 
         private void SelectAllItems()
         {
-            // Selecting all runs on a separate thread, and the re-render is sent back through
-            // InvokeAsync.
-            Thread selectListThread = new(() => {
+            // Selecting all is sent from a separate thread to the dispatcher, where a refresh
+            // replaces the list, so the list cannot change in the middle of the loop.
+            Thread selectListThread = new(() => InvokeAsync(() => {
                 if (list.Count > 0)
                 {
                     for (int i = 0; i < list.Count; i++)
@@ -297,7 +307,7 @@ namespace BRAVANIA.FENTEFEN.Views.Search
                     }
                     InvokeAsync(() => StateHasChanged());
                 }
-            });
+            }));
             selectListThread.Start();
         }
 

@@ -156,7 +156,7 @@ public class ReportBug : ComponentBase
                 ReportBugModel bug = new ReportBugModel();
                 bug.Bug = Text;
 
-                var http = new HttpClient();
+                using var http = new HttpClient();
 
 
                 bool Response = false;

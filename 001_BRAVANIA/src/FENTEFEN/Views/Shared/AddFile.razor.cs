@@ -66,8 +66,7 @@ public class AddFile : ComponentBase
                     uri = new Uri(new Uri("https://fentefen.dev"), _AddFilePage.Link);
 
                 // Only links pointing to another host fill the file name and mark the link ready.
-                // For links on the base host, IsLinkReady keeps its last value and the progress
-                // bar is not hidden here.
+                // Links on the base host hide the progress bar and are not ready.
                 if (uri.Authority != "fentefen.dev")
                 {
                     //try get file name by url file name
@@ -81,6 +80,12 @@ public class AddFile : ComponentBase
                         IsLinkReady = true;
                     });
                 }
+                else
+                    InvokeAsync(() =>
+                    {
+                        _AddFilePage.ProgressBarVisibility = "display:none;";
+                        IsLinkReady = false;
+                    });
             }
             catch
             {
@@ -108,7 +113,7 @@ public class AddFile : ComponentBase
         StateHasChanged();
     }
 
-    private async void PasteClicked()
+    private async Task PasteClicked()
     {
         // Clipboard text is appended to what is already typed, not put in its place.
         _AddFilePage.Link += await Clipboard.GetTextAsync();
@@ -197,12 +202,12 @@ public class AddFile : ComponentBase
             // dialog.
             if (!_AddFilePage.IsStartBusy && !_AddFilePage.IsAddToQueueBusy)
             {
+                // The busy flag is set before the worker starts, so a second click finds the
+                // dialog busy.
+                _AddFilePage.IsStartBusy = true;
                 //Tiny new thread
                 new Thread(async () =>
                 {
-                    // The busy flag is set on the worker thread, and the redraw is then
-                    // marshalled. Until that redraw, the button still shows its label.
-                    _AddFilePage.IsStartBusy = true;
                     await InvokeAsync(StateHasChanged);
 
                     // The name and link are read when the item is built. Edits made after this
@@ -265,10 +270,10 @@ public class AddFile : ComponentBase
 
             if (!_AddFilePage.IsStartBusy && !_AddFilePage.IsAddToQueueBusy)
             {
+                _AddFilePage.IsAddToQueueBusy = true;
                 //Tiny new thread
                 new Thread(async () =>
                 {
-                    _AddFilePage.IsAddToQueueBusy = true;
                     await InvokeAsync(StateHasChanged);
 
                     // use await
@@ -416,13 +421,13 @@ public class AddFile : ComponentBase
         builder.AddAttribute(67, "style", "right:5%; width:55px;");
         builder.AddAttribute(68, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddAFileToDefualt));
         builder.AddAttribute(69, CssScope);
-        // While busy, the Start label is replaced by a spinner. That spinner uses
-        // ProgressBarVisibility, so it is hidden whenever the link progress bar is hidden.
+        // While busy, the Start label is replaced by a spinner, shown whatever the link progress
+        // bar shows.
         if (_AddFilePage.IsStartBusy)
         {
             builder.OpenElement(70, "div");
             builder.AddAttribute(71, "class", "div-addfile-loading");
-            builder.AddAttribute(72, "style", _AddFilePage.ProgressBarVisibility);
+            builder.AddAttribute(72, "style", "display:block;");
             builder.AddAttribute(73, CssScope);
             builder.AddMarkupContent(74, $"<div {CssScope}></div>");
             builder.CloseElement();
@@ -438,13 +443,12 @@ public class AddFile : ComponentBase
         builder.AddAttribute(78, "style", "margin-right:30px; background-color:transparent; color:#8b8b8b; width:110px;");
         builder.AddAttribute(79, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddAFileToQueue));
         builder.AddAttribute(80, CssScope);
-        // The same swap happens for the queue button, with the same dependence on
-        // ProgressBarVisibility.
+        // The same swap happens for the queue button.
         if (_AddFilePage.IsAddToQueueBusy)
         {
             builder.OpenElement(81, "div");
             builder.AddAttribute(82, "class", "div-addfile-loading");
-            builder.AddAttribute(83, "style", _AddFilePage.ProgressBarVisibility);
+            builder.AddAttribute(83, "style", "display:block;");
             builder.AddAttribute(84, CssScope);
             builder.AddMarkupContent(85, $"<div {CssScope}></div>");
             builder.CloseElement();

@@ -138,18 +138,17 @@ namespace BRAVANIA.FENTEFEN.Views.Shared
         }
         void AddToQueue()
         {
-            // The busy flags act as a guard against double taps. They are set inside the thread,
-            // though, so two taps landing before the thread starts can both get through.
+            // The busy flags act as a guard against double taps. They are set before the thread
+            // starts, so a second tap finds the page busy.
             if (Page.Links.Count() > 0 && !Page.IsStartBusy && !Page.IsAddToQueueBusy)
             {
+                Page.IsAddToQueueBusy = true;
                 new Thread(async () =>
                 {
-                    Page.IsAddToQueueBusy = true;
                     await InvokeAsync(StateHasChanged);
-                    // Page.Links is enumerated while it can still be edited from the UI (swipe
-                    // delete or clear). Changing the list during this loop makes the enumerator
-                    // throw.
-                    foreach (LinksModel item in Page.Links)
+                    // Page.Links can still be edited from the UI (swipe delete or clear), so the
+                    // loop goes over a copy of it.
+                    foreach (LinksModel item in Page.Links.ToList())
                     {
                         await QueueDownloadManagement.AddItem(new QueueModel() { FileName = item.FileName, Url = item.Link });
                     }
@@ -173,11 +172,11 @@ namespace BRAVANIA.FENTEFEN.Views.Shared
         {
             if (Page.Links.Count() > 0 && !Page.IsStartBusy && !Page.IsAddToQueueBusy)
             {
+                Page.IsStartBusy = true;
                 new Thread(async () =>
                 {
-                    Page.IsStartBusy = true;
                     await InvokeAsync(StateHasChanged);
-                    foreach (LinksModel item in Page.Links)
+                    foreach (LinksModel item in Page.Links.ToList())
                     {
                         await DefaultDownloadManagement.AddItem(new DefaultModel() { FileName = item.FileName, Url = item.Link }, false);
                     }

@@ -37,9 +37,10 @@ namespace BRAVANIA.FENTEFEN.Views.Shared
             Id = id;
             Name = name;
             Extention = extention;
-            // Strips the extension for editing. For example, "movie.mp4" with "mp4" gives "movie".
-            // Replace removes every occurrence of ".mp4", not only a trailing one.
-            Name = Name.Replace("." + Extention, "");
+            // Strips the trailing extension for editing. For example, "movie.mp4" with "mp4" gives
+            // "movie", and "mp4.mp4" gives "mp4".
+            if (Name.EndsWith("." + Extention))
+                Name = Name.Substring(0, Name.Length - Extention.Length - 1);
 
             StateHasChanged();
         }
