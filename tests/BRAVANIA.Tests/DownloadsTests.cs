@@ -46,10 +46,14 @@ public class DownloadsTests : DeviceTest
         device.WaitForText("Pause", Row);
         long paused = new FileInfo(Directory.GetFiles(device.Cache()).Single()).Length;
         Assert.DoesNotContain("big.zip", device.Notifications());
+        // The row shows the service's Pause at once, while the page's own pause saves it 350 ms
+        // later; Start follows that save, as it does Stop's below.
+        Thread.Sleep(1000);
         Middle(device, 6);
         device.WaitForText("Downloading ...", Row);
         Middle(device, 4);
         device.WaitForText("Stoped", Row);
+        Thread.Sleep(1000);
         Middle(device, 6);
 
         device.WaitForText("1 file", seconds: 30);
