@@ -305,7 +305,7 @@ namespace BRAVANIA.FENTEFEN.Views.Search
                     {
                         list[i].Selected = true;
                     }
-                    InvokeAsync(() => StateHasChanged());
+                    StateHasChanged();
                 }
             }));
             selectListThread.Start();
