@@ -24,7 +24,7 @@ namespace BRAVANIA.FENTEFEN.Libraries
         /// </summary>
         public MiddleButtons Middle { get; set; } = MiddleButtons.None;
         public OrderBy Order { get; set; }
-        public bool MultiSecetion { get; set; }
+        public bool MultiSelection { get; set; }
         public BodyButtons _BodyButtons = new();
         public bool IsSomeThingNew = false;
     }

@@ -6,7 +6,7 @@ namespace BRAVANIA.FENTEFEN.Libraries
     /// </summary>
     public class PermissionPage
     {
-        public bool IsAndroidUperThan11 { get; set; } = true;
+        public bool IsAndroidUpperThan11 { get; set; } = true;
         public string ButtonText { get; set; } = "";
         public PermissionPage()
         {

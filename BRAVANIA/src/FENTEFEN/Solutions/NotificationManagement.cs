@@ -20,7 +20,7 @@ public class NotificationManagement
         var bigView = new RemoteViews(AndroidApp.Context.PackageName, Resource.Layout.notificationS);
         bigView.SetTextViewText(Resource.Id.Fentefen_Title, filename);
         bigView.SetTextViewText(Resource.Id.Fentefen_Process_Size, " "
-            + SizeFormant(values.DownloadedLength) + " / " + SizeFormant(values.FileLength));
+            + SizeFormat(values.DownloadedLength) + " / " + SizeFormat(values.FileLength));
         bigView.SetTextViewText(Resource.Id.Fentefen_Process_Present, $"{values.ProgressPercentage}%");
         bigView.SetProgressBar(Resource.Id.FentefenProcessBarNotification, 100, values.ProgressPercentage, false);
         bigView.SetTextViewText(Resource.Id.Fentefen_Process_Speed, SpeedFormat(values.Speed));
@@ -43,7 +43,7 @@ public class NotificationManagement
     /// Uses decimal units (1000, not 1024). The GB check is strictly greater, so exactly 1000000000
     /// shows as 1000 MB.
     /// </summary>
-    private static string SizeFormant(long size)
+    private static string SizeFormat(long size)
     {
         if (size > 1000000000)
             return $"{Math.Round(Convert.ToDouble(size) / 1000000000, 2)} GB";
@@ -55,7 +55,7 @@ public class NotificationManagement
             return $"{size} B";
     }
     /// <summary>
-    /// Same thresholds as SizeFormant, applied to bytes per second.
+    /// Same thresholds as SizeFormat, applied to bytes per second.
     /// </summary>
     private static string SpeedFormat(float speed)
     {

@@ -227,7 +227,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
 
 
 
-        #region DownloaderEvenst
+        #region DownloaderEvents
         async void Downloader_OnError(object sender, string e)
         {
             // Errors are ignored after StopService, so stopping the transfer does not mark the

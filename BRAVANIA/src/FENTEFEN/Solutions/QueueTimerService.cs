@@ -80,7 +80,7 @@ public class QueueTimerService : Service
                     {
                         // A window that crosses midnight (e.g. start 22:00, stop 02:00) is open
                         // after its start time or before its stop time.
-                        if (CrossesMidnight ? IsInStartTime() || IsBeforStopTime() : IsInStartTime() && IsBeforStopTime())
+                        if (CrossesMidnight ? IsInStartTime() || IsBeforeStopTime() : IsInStartTime() && IsBeforeStopTime())
                         {
                             StartService(new Intent(this, typeof(QueueDownloaderService)));
                             var notify = new NotificationCompat.Builder(this, "QueueDownload").
@@ -113,7 +113,7 @@ public class QueueTimerService : Service
                     {
                         // Once the window has closed, the downloader is stopped; the next tick
                         // starts it again only if the window is open.
-                        if (CrossesMidnight ? !IsInStartTime() && !IsBeforStopTime() : !IsBeforStopTime())
+                        if (CrossesMidnight ? !IsInStartTime() && !IsBeforeStopTime() : !IsBeforeStopTime())
                         {
                             QueueDownloaderService.QueueDownloader.StopService();
                         }
@@ -212,7 +212,7 @@ public class QueueTimerService : Service
     /// Before the stop time means strictly before the set minute; with no stop clock it is always
     /// true.
     /// </summary>
-    private bool IsBeforStopTime()
+    private bool IsBeforeStopTime()
     {
         if (AppSetting.QueueStopClock)
         {

@@ -40,7 +40,7 @@ public class RouteLayout : ComponentBase
         base.OnInitialized();
 
         // Channels are registered before any page can start a download that posts to them.
-        CreateChannle();
+        CreateChannels();
 
 
         // First launch takes precedence over the permission check, so onboarding shows even when
@@ -69,7 +69,7 @@ public class RouteLayout : ComponentBase
         StateHasChanged();
     }
 
-    void CreateChannle()
+    void CreateChannels()
     {
         NotificationChannel chanel = new NotificationChannel(
             "ManualDownload",

@@ -47,7 +47,7 @@ public class MainActivity : MauiAppCompatActivity
     /// Opens the settings screen where the user allows all-files access, or asks for the storage
     /// permission below Android 11.
     /// </summary>
-    public static void TackPermission()
+    public static void TakePermission()
     {
         if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
         {

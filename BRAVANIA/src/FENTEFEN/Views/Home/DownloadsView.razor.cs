@@ -92,20 +92,20 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                 }
                 foreach (var item in Read)
                 {
-                    bool Seleted = false;
+                    bool IsSelected = false;
 
                     // Restores selections made since the last reload. After the loop, items is
                     // cleared, so from then on the restored state lives only on the new rows.
                     if (items.Find(x => x.ID == item.Id) != null)
                     {
-                        Seleted = items.Find(x => x.ID == item.Id).Selected;
+                        IsSelected = items.Find(x => x.ID == item.Id).Selected;
                     }
 
                     rows.Add(new DownloadsViewPage
                     {
                         model = item,
                         SelectionMode = IsInSelectionMode,
-                        Selected = Seleted
+                        Selected = IsSelected
                     });
                 }
                 items.Clear();

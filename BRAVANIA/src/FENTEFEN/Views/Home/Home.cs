@@ -259,7 +259,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
         public void ShowMiddleButtons(HomePage.MiddleButtons mb, bool multiselection = false)
         {
             _HomePage.Middle = mb;
-            _HomePage.MultiSecetion = multiselection;
+            _HomePage.MultiSelection = multiselection;
             StateHasChanged();
         }
 
@@ -274,7 +274,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
             // OnYesClick is a shared static slot. Each delete button rebinds it, so confirmation
             // acts on whichever list opened the dialog last.
             DeleteFile.OnYesClick = DownloadsView._DownloadsView.DeleteItems;
-            DeleteFile._DeleteFile.ShowDeialog();
+            DeleteFile._DeleteFile.ShowDialog();
             StateHasChanged();
         }
 
@@ -316,7 +316,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
         private void OnDeleteClickForQueue()
         {
             DeleteFile.OnYesClick = QueueView._QueueView.DeleteItems;
-            DeleteFile._DeleteFile.ShowDeialog();
+            DeleteFile._DeleteFile.ShowDialog();
             StateHasChanged();
         }
 
@@ -353,7 +353,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
         private void OnDeleteClickForFiles()
         {
             DeleteFile.OnYesClick = FilesView._FilesView.DeleteItems;
-            DeleteFile._DeleteFile.ShowDeialog();
+            DeleteFile._DeleteFile.ShowDialog();
             StateHasChanged();
         }
 

@@ -77,7 +77,7 @@ public partial class Permission : ComponentBase, IDisposable
 
     void OnPermissionClicked()
     {
-        MainActivity.TackPermission();
+        MainActivity.TakePermission();
         StartLoop();
     }
 

@@ -411,7 +411,7 @@ namespace BRAVANIA.FENTEFEN.Views.Search
             DeleteFile.OnYesClick = new(() => {
                 DeleteItems();
             });
-            DeleteFile._DeleteFile.ShowDeialog();
+            DeleteFile._DeleteFile.ShowDialog();
             StateHasChanged();
         }
     }

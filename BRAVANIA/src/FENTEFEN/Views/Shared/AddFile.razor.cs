@@ -165,7 +165,7 @@ public class AddFile : ComponentBase
 
     //inter functions
 
-    private void AddAFileToDefualt()
+    private void AddAFileToDefault()
     {
         // Link must not be null here. ShowPage resets it to an empty string, and the input
         // handlers always assign a string.
@@ -419,7 +419,7 @@ public class AddFile : ComponentBase
         builder.OpenElement(65, "div");
         builder.AddAttribute(66, "class", "div-addfile-button");
         builder.AddAttribute(67, "style", "right:5%; width:55px;");
-        builder.AddAttribute(68, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddAFileToDefualt));
+        builder.AddAttribute(68, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddAFileToDefault));
         builder.AddAttribute(69, CssScope);
         // While busy, the Start label is replaced by a spinner, shown whatever the link progress
         // bar shows.

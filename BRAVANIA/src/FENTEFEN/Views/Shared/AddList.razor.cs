@@ -168,7 +168,7 @@ namespace BRAVANIA.FENTEFEN.Views.Shared
                 }.Start();
             }
         }
-        void AddToMaual()
+        void AddToManual()
         {
             if (Page.Links.Count() > 0 && !Page.IsStartBusy && !Page.IsAddToQueueBusy)
             {
@@ -324,7 +324,7 @@ namespace BRAVANIA.FENTEFEN.Views.Shared
             builder.OpenElement(63, "div");
             builder.AddAttribute(64, "class", "div-addlist-button");
             builder.AddAttribute(65, "style", "width:80px;");
-            builder.AddAttribute(66, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddToMaual));
+            builder.AddAttribute(66, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddToManual));
             builder.AddAttribute(67, Scope);
             if (Page.IsStartBusy)
             {

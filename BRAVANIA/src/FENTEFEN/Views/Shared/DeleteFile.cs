@@ -24,7 +24,7 @@ namespace BRAVANIA.FENTEFEN.Views.Shared
             DeleteFile._DeleteFile = this;
         }
 
-        public void ShowDeialog()
+        public void ShowDialog()
         {
             visibility = "display:grid;";
 
@@ -36,7 +36,7 @@ namespace BRAVANIA.FENTEFEN.Views.Shared
 
         public bool HideDialog()
         {
-            // The style string doubles as the open flag, so it must match exactly what ShowDeialog
+            // The style string doubles as the open flag, so it must match exactly what ShowDialog
             // sets. The method returns true only when an open dialog was closed, so callers can
             // tell whether anything was dismissed.
             if (visibility == "display:grid;")
