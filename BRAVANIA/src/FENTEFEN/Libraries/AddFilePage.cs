@@ -124,7 +124,7 @@ namespace BRAVANIA.FENTEFEN.Libraries
                     // blank.
                     string[] ex = FileName.Split('.');
                     string e = ex[ex.Length - 1];
-                    return "Images/Home/" + Solutions.GetFileRoudAndIcon.GetFileIcon(e);
+                    return "Images/Home/" + Solutions.GetFileCategoryAndIcon.GetFileIcon(e);
                 }
                 catch
                 {

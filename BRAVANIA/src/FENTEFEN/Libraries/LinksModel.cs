@@ -55,7 +55,7 @@ namespace BRAVANIA.FENTEFEN.Libraries
                 {
                     string[] ex = FileName.Split('.');
                     string e = ex[ex.Length - 1];
-                    return "Images/Home/" + Solutions.GetFileRoudAndIcon.GetFileIcon(e);
+                    return "Images/Home/" + Solutions.GetFileCategoryAndIcon.GetFileIcon(e);
                 }
                 catch
                 {

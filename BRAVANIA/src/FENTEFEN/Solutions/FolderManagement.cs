@@ -77,7 +77,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
                 string filepath = Environment.ExternalStorageDirectory.AbsolutePath.ToString() + "/";
 
                 // Any category other than Image, Video or Music is saved in Downloads.
-                switch (GetFileRoudAndIcon.GetFileRoud(fileextention))
+                switch (GetFileCategoryAndIcon.GetFileCategory(fileextention))
                 {
                     case "Image":
                         filepath += Environment.DirectoryPictures;
@@ -124,7 +124,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
                 // BRAVANIA. It is then one of the folders CreateFolders makes only if the category is
                 // Music, File, Video or Image.
                 if (File.Exists(Environment.ExternalStorageDirectory.AbsolutePath.ToString() + "/BRAVANIA/" +
-                        GetFileRoudAndIcon.GetFileRoud(fileextention) + "/" + filename))
+                        GetFileCategoryAndIcon.GetFileCategory(fileextention) + "/" + filename))
                 {
                     string newfilename = filename;
                     int i = 0;
@@ -134,13 +134,13 @@ namespace BRAVANIA.FENTEFEN.Solutions
                         newfilename = $"({i}) {filename}";
                     }
                     while (File.Exists(Environment.ExternalStorageDirectory.AbsolutePath.ToString() + "/BRAVANIA/" +
-                        GetFileRoudAndIcon.GetFileRoud(fileextention) + "/" + newfilename));
+                        GetFileCategoryAndIcon.GetFileCategory(fileextention) + "/" + newfilename));
 
                     filename = newfilename;
                 }
                 
                 path.FilePath = Environment.ExternalStorageDirectory.AbsolutePath.ToString() + "/BRAVANIA/" +
-                    GetFileRoudAndIcon.GetFileRoud(fileextention) + "/" + filename;
+                    GetFileCategoryAndIcon.GetFileCategory(fileextention) + "/" + filename;
                 path.FileName = filename;
             }
 
@@ -155,7 +155,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
         {
             if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
-                string folder = GetFileRoudAndIcon.GetFileRoud(fileextention) switch
+                string folder = GetFileCategoryAndIcon.GetFileCategory(fileextention) switch
                 {
                     "Image" => Environment.DirectoryPictures,
                     "Video" => Environment.DirectoryMovies,
@@ -169,9 +169,9 @@ namespace BRAVANIA.FENTEFEN.Solutions
             }
             else
             {
-                if (File.Exists(Environment.ExternalStorageDirectory.AbsolutePath.ToString() + "/BRAVANIA/" + GetFileRoudAndIcon.GetFileRoud(fileextention) + "/" + filename))
+                if (File.Exists(Environment.ExternalStorageDirectory.AbsolutePath.ToString() + "/BRAVANIA/" + GetFileCategoryAndIcon.GetFileCategory(fileextention) + "/" + filename))
                 {
-                    File.Delete(Environment.ExternalStorageDirectory.AbsolutePath.ToString() + "/BRAVANIA/" + GetFileRoudAndIcon.GetFileRoud(fileextention) + "/" + filename);
+                    File.Delete(Environment.ExternalStorageDirectory.AbsolutePath.ToString() + "/BRAVANIA/" + GetFileCategoryAndIcon.GetFileCategory(fileextention) + "/" + filename);
                 }
             }
         }

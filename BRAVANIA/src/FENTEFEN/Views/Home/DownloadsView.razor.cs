@@ -628,7 +628,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                         __builder.AddMarkupContent(8, @"<div class=""div-green-point""></div>");
                     }
                     __builder.OpenElement(9, "img");
-                    __builder.AddAttribute(10, "src", $@"Images/Home/{GetFileRoudAndIcon.GetFileIcon(Model.model.FileExtention)}");
+                    __builder.AddAttribute(10, "src", $@"Images/Home/{GetFileCategoryAndIcon.GetFileIcon(Model.model.FileExtention)}");
                     __builder.CloseElement();
 
                     __builder.AddMarkupContent(11, @"

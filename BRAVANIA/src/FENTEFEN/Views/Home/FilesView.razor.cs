@@ -355,7 +355,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                     builder.AddAttribute(10, CssScope);
 
                     builder.OpenElement(11, "img");
-                    builder.AddAttribute(12, "src", "Images/Home/" + GetFileRoudAndIcon.GetFileIcon(Model.model.Extention));
+                    builder.AddAttribute(12, "src", "Images/Home/" + GetFileCategoryAndIcon.GetFileIcon(Model.model.Extention));
                     builder.AddAttribute(13, CssScope);
                     builder.CloseElement();
 

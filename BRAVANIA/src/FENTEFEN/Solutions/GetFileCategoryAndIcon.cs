@@ -5,131 +5,131 @@ namespace BRAVANIA.FENTEFEN.Solutions
     /// <summary>
     /// Maps a file extension to a category name and to the icon asset for that category.
     /// </summary>
-    public class GetFileRoudAndIcon
+    public class GetFileCategoryAndIcon
     {
         /// <summary>
         /// Expects the extension without its leading dot, since "jpg" matches but ".jpg" falls
         /// through to "File".
         /// </summary>
-        public static string GetFileRoud(string extention)
+        public static string GetFileCategory(string extention)
         {
-            string fileRoud;
+            string fileCategory;
 
             // Lower-casing makes the match case-insensitive, so "MP4" and "mp4" give the same
             // result; a null extension throws here.
             switch (extention.ToLower())
             {
                 case "jpg":
-                    fileRoud = "Image";
+                    fileCategory = "Image";
                     break;
                 case "png":
-                    fileRoud = "Image";
+                    fileCategory = "Image";
                     break;
                 case "bmp":
-                    fileRoud = "Image";
+                    fileCategory = "Image";
                     break;
                 case "psd":
-                    fileRoud = "Image";
+                    fileCategory = "Image";
                     break;
                 case "tga":
-                    fileRoud = "Image";
+                    fileCategory = "Image";
                     break;
                 case "tif":
-                    fileRoud = "Image";
+                    fileCategory = "Image";
                     break;
                 case "gif":
-                    fileRoud = "Image";
+                    fileCategory = "Image";
                     break;
                 case "heic":
-                    fileRoud = "Image";
+                    fileCategory = "Image";
                     break;
                 case "ai":
-                    fileRoud = "Image";
+                    fileCategory = "Image";
                     break;
                 case "xd":
-                    fileRoud = "Image";
+                    fileCategory = "Image";
                     break;
                 case "svg":
-                    fileRoud = "Image";
+                    fileCategory = "Image";
                     break;
 
                 case "mp3":
-                    fileRoud = "Music";
+                    fileCategory = "Music";
                     break;
                 case "mid":
-                    fileRoud = "Music";
+                    fileCategory = "Music";
                     break;
                 case "ogg":
-                    fileRoud = "Music";
+                    fileCategory = "Music";
                     break;
                 case "wav":
-                    fileRoud = "Music";
+                    fileCategory = "Music";
                     break;
                 case "wma":
-                    fileRoud = "Music";
+                    fileCategory = "Music";
                     break;
                 case "aif":
-                    fileRoud = "Music";
+                    fileCategory = "Music";
                     break;
                 case "flac":
-                    fileRoud = "Music";
+                    fileCategory = "Music";
                     break;
                 case "m3u":
-                    fileRoud = "Music";
+                    fileCategory = "Music";
                     break;
                 case "m4a":
-                    fileRoud = "Music";
+                    fileCategory = "Music";
                     break;
                 // Every extension listed from here down returns "Video", including "srt", "swf",
                 // "ts" and "vid".
                 case "3gp":
-                    fileRoud = "Video";
+                    fileCategory = "Video";
                     break;
                 case "avi":
-                    fileRoud = "Video";
+                    fileCategory = "Video";
                     break;
                 case "flv":
-                    fileRoud = "Video";
+                    fileCategory = "Video";
                     break;
                 case "m4v":
-                    fileRoud = "Video";
+                    fileCategory = "Video";
                     break;
                 case "mov":
-                    fileRoud = "Video";
+                    fileCategory = "Video";
                     break;
                 case "mp4":
-                    fileRoud = "Video";
+                    fileCategory = "Video";
                     break;
                 case "mpg":
-                    fileRoud = "Video";
+                    fileCategory = "Video";
                     break;
                 case "srt":
-                    fileRoud = "Video";
+                    fileCategory = "Video";
                     break;
                 case "swf":
-                    fileRoud = "Video";
+                    fileCategory = "Video";
                     break;
                 case "ts":
-                    fileRoud = "Video";
+                    fileCategory = "Video";
                     break;
                 case "mkv":
-                    fileRoud = "Video";
+                    fileCategory = "Video";
                     break;
                 case "wmv":
-                    fileRoud = "Video";
+                    fileCategory = "Video";
                     break;
                 case "vid":
-                    fileRoud = "Video";
+                    fileCategory = "Video";
                     break;
                 // Any unlisted or empty extension becomes the generic "File" category.
                 default:
-                    fileRoud = "File";
+                    fileCategory = "File";
                     break;
             }
-            return fileRoud;
+            return fileCategory;
         }
         /// <summary>
-        /// Must list the same extensions as GetFileRoud, or a file would show a category that does
+        /// Must list the same extensions as GetFileCategory, or a file would show a category that does
         /// not match its icon.
         /// </summary>
         public static string GetFileIcon(string extention)
