@@ -42,17 +42,17 @@ namespace BRAVANIA.FENTEFEN.Libraries
                 }
             }
         }
-        private string errortext2 { get; set; }
-        public string ErrorText2
+        private string fileNameErrorText { get; set; }
+        public string FileNameErrorText
         {
             get
             {
-                return errortext2;
+                return fileNameErrorText;
             }
             set
             {
-                errortext2 = value;
-                if (string.IsNullOrEmpty(errortext2) == false)
+                fileNameErrorText = value;
+                if (string.IsNullOrEmpty(fileNameErrorText) == false)
                 {
                     Views.Shared.AddFile._AddFile.ClearErrorText();
                 }

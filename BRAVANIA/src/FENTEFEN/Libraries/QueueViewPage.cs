@@ -14,7 +14,7 @@ namespace BRAVANIA.FENTEFEN.Libraries
             }
         }
         /// <summary>
-        /// Bytes per second, set only by Handle1 from the service's update values.
+        /// Bytes per second, set only by ModelUpdated from the service's update values.
         /// </summary>
         private float Speed
         {
@@ -50,7 +50,7 @@ namespace BRAVANIA.FENTEFEN.Libraries
             }
         }
         /// <summary>
-        /// Seconds remaining, set only by Handle1.
+        /// Seconds remaining, set only by ModelUpdated.
         /// </summary>
         private long time
         {
@@ -181,11 +181,11 @@ namespace BRAVANIA.FENTEFEN.Libraries
         /// </summary>
         public QueueViewPage()
         {
-            Solutions.QueueDownloaderService.UpdateModel += Handle1;
+            Solutions.QueueDownloaderService.UpdateModel += ModelUpdated;
         }
         public void Dispose()
         {
-            Solutions.QueueDownloaderService.UpdateModel -= Handle1;
+            Solutions.QueueDownloaderService.UpdateModel -= ModelUpdated;
         }
         /// <summary>
         /// Hex colour for the progress bar by status; any status other than InQueue, Downloading or
@@ -217,7 +217,7 @@ namespace BRAVANIA.FENTEFEN.Libraries
         /// The event fires for all downloads, so only updates whose model Id matches this row are
         /// applied; the whole model is replaced, not merged.
         /// </summary>
-        private void Handle1(object o, Solutions.UpdateQueueModelValues e)
+        private void ModelUpdated(object o, Solutions.UpdateQueueModelValues e)
         {
             if (e.Model.Id == this.model.Id)
             {

@@ -7,10 +7,10 @@ namespace BRAVANIA.FENTEFEN.Solutions;
 public class NotificationManagement
 {
     /// <summary>
-    /// Rebuilds and reposts the progress notification under Notification_Id, so later calls with
-    /// the same Id replace it. KeepGoing sets whether the user can swipe it away.
+    /// Rebuilds and reposts the progress notification under notificationId, so later calls with
+    /// the same Id replace it. keepGoing sets whether the user can swipe it away.
     /// </summary>
-    public static void UpdateNotification(ProgressValues values, string filename, int Notification_Id, bool KeepGoing = true, string NotificationChannel = "ManualDownload")
+    public static void UpdateNotification(ProgressValues values, string filename, int notificationId, bool keepGoing = true, string channel = "ManualDownload")
     {
         var intent = new Android.Content.Intent(AndroidApp.Context, typeof(MainActivity));
         // Request code 0 with no update flag, so every call shares one PendingIntent that opens
@@ -26,17 +26,17 @@ public class NotificationManagement
         bigView.SetTextViewText(Resource.Id.Fentefen_Process_Speed, SpeedFormat(values.Speed));
         bigView.SetTextViewText(Resource.Id.Fentefen_Process_TimeLeft, TimeFormat(values.TimeLeft));
 
-        var n = new NotificationCompat.Builder(AndroidApp.Context, NotificationChannel)
+        var n = new NotificationCompat.Builder(AndroidApp.Context, channel)
             .SetContentTitle($"({values.ProgressPercentage}%) {filename}")
             .SetCustomBigContentView(bigView)
             .SetColor(Android.Graphics.Color.Rgb(249, 249, 249))
             .SetSmallIcon(Resource.Drawable.ic_notification)
             .SetShowWhen(false)
             .SetContentIntent(pIntent)
-            .SetOngoing(KeepGoing).Build();
+            .SetOngoing(keepGoing).Build();
 
         var NotificationManager = (Android.App.NotificationManager)AndroidApp.Context.GetSystemService(Android.App.Service.NotificationService);
-        NotificationManager.Notify(Notification_Id, n);
+        NotificationManager.Notify(notificationId, n);
     }
 
     /// <summary>

@@ -71,39 +71,39 @@ public class RouteLayout : ComponentBase
 
     void CreateChannels()
     {
-        NotificationChannel chanel = new NotificationChannel(
+        NotificationChannel manualChannel = new NotificationChannel(
             "ManualDownload",
             "Manual Squirrel Download Manager Chanhel",
             NotificationImportance.Default);
-        chanel.SetSound(null, null);
-        chanel.EnableVibration(false);
-        chanel.EnableLights(false);
+        manualChannel.SetSound(null, null);
+        manualChannel.EnableVibration(false);
+        manualChannel.EnableLights(false);
         // Bubble settings exist only from API level 29, so older devices skip the call.
         if ((int)Build.VERSION.SdkInt >= 29)
         {
-            chanel.SetAllowBubbles(false);
+            manualChannel.SetAllowBubbles(false);
         }
-        chanel.SetShowBadge(false);
+        manualChannel.SetShowBadge(false);
 
 
-        NotificationChannel chanel2 = new NotificationChannel(
+        NotificationChannel queueChannel = new NotificationChannel(
             "QueueDownload",
             "Queue Squirrel Download Manager Chanhel",
             NotificationImportance.Default);
-        chanel2.SetSound(null, null);
-        chanel2.EnableVibration(false);
-        chanel2.EnableLights(false);
+        queueChannel.SetSound(null, null);
+        queueChannel.EnableVibration(false);
+        queueChannel.EnableLights(false);
         if ((int)Build.VERSION.SdkInt >= 29)
         {
-            chanel2.SetAllowBubbles(false);
+            queueChannel.SetAllowBubbles(false);
         }
-        chanel2.SetShowBadge(false);
+        queueChannel.SetShowBadge(false);
 
         // Re-creating a channel with the same id keeps its existing settings, so calling this on
         // every start leaves user changes in place.
         NotificationManager manager = (NotificationManager)MainActivity._MainActivity.GetSystemService(Context.NotificationService);
-        manager.CreateNotificationChannel(chanel);
-        manager.CreateNotificationChannel(chanel2);
+        manager.CreateNotificationChannel(manualChannel);
+        manager.CreateNotificationChannel(queueChannel);
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder __builder)

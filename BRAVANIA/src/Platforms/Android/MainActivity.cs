@@ -10,7 +10,7 @@ namespace BRAVANIA;
 
 /// <summary>
 /// The launcher activity. The app's code uses the running instance as its Context, and a link
-/// shared into the app (text sent to it, or a link it is asked to view) waits in LinkDate until
+/// shared into the app (text sent to it, or a link it is asked to view) waits in LinkData until
 /// Home opens the add-file page with it.
 /// </summary>
 [Activity(MainLauncher = true, Exported = true)]
@@ -19,7 +19,7 @@ namespace BRAVANIA;
 public class MainActivity : MauiAppCompatActivity
 {
     public static MainActivity _MainActivity;
-    public static string LinkDate = "";
+    public static string LinkData = "";
     public static Action OnBackClick;
 
     protected override void OnCreate(Bundle? savedInstanceState)
@@ -27,9 +27,9 @@ public class MainActivity : MauiAppCompatActivity
         _MainActivity = this;
         // The link is taken before the page renders, since Home reads it on its first render.
         if (Intent?.Action == Intent.ActionSend)
-            LinkDate = Intent.GetStringExtra(Intent.ExtraText) ?? "";
+            LinkData = Intent.GetStringExtra(Intent.ExtraText) ?? "";
         else if (Intent?.Action == Intent.ActionView)
-            LinkDate = Intent.DataString ?? "";
+            LinkData = Intent.DataString ?? "";
         base.OnCreate(savedInstanceState);
     }
 

@@ -554,14 +554,14 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                 {
                     // The flag is set only when this item was actively downloading. In that case
                     // it is stopped and given 400 ms before its name changes.
-                    bool WasServiceRunnig = false;
+                    bool WasDownloading = false;
                     if (DefaultDownloaderService.IsServiceRunning)
                     {
                         if (DefaultDownloaderService.DefaultDownloader.IsDownloading(id))
                         {
                             DefaultDownloaderService.DefaultDownloader.StopItemToDownload(id);
                             Thread.Sleep(400);
-                            WasServiceRunnig = true;
+                            WasDownloading = true;
                         }
                     }
 
@@ -573,7 +573,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                     // A download interrupted by the rename is marked Downloading again and
                     // persisted. When offline, it stays marked but is not handed back to the
                     // downloader.
-                    if (WasServiceRunnig)
+                    if (WasDownloading)
                     {
                         list.Find(x => x.ID == id).model.Status = DefaultModel.DownloadStatus.Downloading;
                         await DefaultDownloadManagement.UpdateItem(list.Find(x => x.ID == id).model);

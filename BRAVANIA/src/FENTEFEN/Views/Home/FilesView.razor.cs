@@ -63,24 +63,24 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                 // The new rows are built here and put in place on the dispatcher, so a render or a
                 // pointer handler never meets a half-filled list.
                 List<FilesViewPage> rows = new();
-                var dd = await DownloadedFileManagement.ReadList();
+                var files = await DownloadedFileManagement.ReadList();
                 var Order = Home._Home.GetOrder();
                 // Size sorts largest first and Name sorts A to Z. Any other order falls back to
                 // newest CreatedDate first.
                 switch (Order)
                 {
                     case HomePage.OrderBy.Size:
-                        dd = dd.OrderByDescending(file => file.FileSize).ToList();
+                        files = files.OrderByDescending(file => file.FileSize).ToList();
                         break;
                     case HomePage.OrderBy.Name:
-                        dd = dd.OrderBy(file => file.FileName).ToList();
+                        files = files.OrderBy(file => file.FileName).ToList();
                         break;
 
                     default:
-                        dd = dd.OrderByDescending(file => file.CreatedDate).ToList();
+                        files = files.OrderByDescending(file => file.CreatedDate).ToList();
                         break;
                 }
-                foreach (var item in dd)
+                foreach (var item in files)
                 {
                     // A row comes back selected only if its id was recorded in items by an earlier
                     // pointer-up. Unknown ids start unselected.

@@ -118,8 +118,8 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                 MainActivity.SetNavigationBackGround(Color.White);
                 MainActivity.SetStatusBackGround(Color.Rgb(44, 44, 44));
 
-                // A non-empty LinkDate on first render opens the add-file page straight away.
-                if (!string.IsNullOrEmpty(MainActivity.LinkDate))
+                // A non-empty LinkData on first render opens the add-file page straight away.
+                if (!string.IsNullOrEmpty(MainActivity.LinkData))
                     AddClicked();
             }
 

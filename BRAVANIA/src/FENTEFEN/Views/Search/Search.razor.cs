@@ -91,14 +91,14 @@ namespace BRAVANIA.FENTEFEN.Views.Search
                 if (SearchText.Length > 0)
                 {
                     // Each table and its search result
-                    List<DefaultModel> sourceDefaults = (await DefaultDownloadManagement.ReadList()).FindAll(item => item.Url.ToLower().Contains(SearchText.ToLower()) || item.FileName.ToLower().Contains(SearchText.ToLower()));
-                    List<QueueModel> queueDefaults = (await QueueDownloadManagement.ReadList()).FindAll(item => item.Url.ToLower().Contains(SearchText.ToLower()) || item.FileName.ToLower().Contains(SearchText.ToLower()));
-                    List<DownloadedFileModel> filesDefaults = (await DownloadedFileManagement.ReadList()).FindAll(item => item.Url.ToLower().Contains(SearchText.ToLower()) || item.FileName.ToLower().Contains(SearchText.ToLower()));
+                    List<DefaultModel> defaultItems = (await DefaultDownloadManagement.ReadList()).FindAll(item => item.Url.ToLower().Contains(SearchText.ToLower()) || item.FileName.ToLower().Contains(SearchText.ToLower()));
+                    List<QueueModel> queueItems = (await QueueDownloadManagement.ReadList()).FindAll(item => item.Url.ToLower().Contains(SearchText.ToLower()) || item.FileName.ToLower().Contains(SearchText.ToLower()));
+                    List<DownloadedFileModel> fileItems = (await DownloadedFileManagement.ReadList()).FindAll(item => item.Url.ToLower().Contains(SearchText.ToLower()) || item.FileName.ToLower().Contains(SearchText.ToLower()));
 
                     // Set default download items as searched
-                    if (sourceDefaults.Count > 0)
+                    if (defaultItems.Count > 0)
                     {
-                        foreach (DefaultModel defaultModel in sourceDefaults)
+                        foreach (DefaultModel defaultModel in defaultItems)
                         {
                             list.Add(new SearchPage()
                             {
@@ -114,9 +114,9 @@ namespace BRAVANIA.FENTEFEN.Views.Search
                     }
 
                     // Set queue download items as searched
-                    if (queueDefaults.Count > 0)
+                    if (queueItems.Count > 0)
                     {
-                        foreach (QueueModel queueModel in queueDefaults)
+                        foreach (QueueModel queueModel in queueItems)
                         {
                             list.Add(new SearchPage()
                             {
@@ -132,9 +132,9 @@ namespace BRAVANIA.FENTEFEN.Views.Search
                     }
 
                     // Set Downloaded File items as searched
-                    if (filesDefaults.Count > 0)
+                    if (fileItems.Count > 0)
                     {
-                        foreach (DownloadedFileModel fileModel in filesDefaults)
+                        foreach (DownloadedFileModel fileModel in fileItems)
                         {
                             list.Add(new SearchPage()
                             {

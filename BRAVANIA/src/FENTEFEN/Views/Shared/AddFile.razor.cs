@@ -40,12 +40,12 @@ public class AddFile : ComponentBase
 
     protected override void OnAfterRender(bool firstRender)
     {
-        // A link handed over through MainActivity.LinkDate is used once, on the first render. It
+        // A link handed over through MainActivity.LinkData is used once, on the first render. It
         // is then cleared so that a later dialog does not pick it up again.
-        if (firstRender && !string.IsNullOrEmpty(MainActivity.LinkDate))
+        if (firstRender && !string.IsNullOrEmpty(MainActivity.LinkData))
         {
-            _AddFilePage.Link = MainActivity.LinkDate;
-            MainActivity.LinkDate = "";
+            _AddFilePage.Link = MainActivity.LinkData;
+            MainActivity.LinkData = "";
         }
     }
     //events methods
@@ -109,7 +109,7 @@ public class AddFile : ComponentBase
         // The error texts stay visible for 2.5 seconds before both are cleared.
         await Task.Delay(2500);
         _AddFilePage.ErrorText = "";
-        _AddFilePage.ErrorText2 = "";
+        _AddFilePage.FileNameErrorText = "";
         StateHasChanged();
     }
 
@@ -177,7 +177,7 @@ public class AddFile : ComponentBase
 
         if (string.IsNullOrEmpty(_AddFilePage.FileName))
         {
-            _AddFilePage.ErrorText2 = "Please enter a name for your file";
+            _AddFilePage.FileNameErrorText = "Please enter a name for your file";
             return;
         }
 
@@ -185,7 +185,7 @@ public class AddFile : ComponentBase
         // segment.
         if (_AddFilePage.FileName.Contains('/') || _AddFilePage.FileName.Contains("\\"))
         {
-            _AddFilePage.ErrorText2 = "File name is not availible";
+            _AddFilePage.FileNameErrorText = "File name is not availible";
             return;
         }
 
@@ -249,13 +249,13 @@ public class AddFile : ComponentBase
 
         if (string.IsNullOrEmpty(_AddFilePage.FileName))
         {
-            _AddFilePage.ErrorText2 = "Please enter a name for your file";
+            _AddFilePage.FileNameErrorText = "Please enter a name for your file";
             return;
         }
 
         if (_AddFilePage.FileName.Contains('/') || _AddFilePage.FileName.Contains("\\"))
         {
-            _AddFilePage.ErrorText2 = "File name is not availible";
+            _AddFilePage.FileNameErrorText = "File name is not availible";
             return;
         }
 
@@ -400,7 +400,7 @@ public class AddFile : ComponentBase
         builder.OpenElement(52, "p");
         builder.AddAttribute(53, "class", "div-addfile-errortext");
         builder.AddAttribute(54, CssScope);
-        builder.AddContent(55, _AddFilePage.ErrorText2);
+        builder.AddContent(55, _AddFilePage.FileNameErrorText);
         builder.CloseElement();
 
         //buttons
