@@ -106,34 +106,34 @@ public class RouteLayout : ComponentBase
         manager.CreateNotificationChannel(queueChannel);
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // An unknown route renders nothing, giving a blank page.
         switch (route)
         {
             case "/Permission":
-                __builder.OpenComponent<Permission.Permission>(0);
-                __builder.CloseComponent();
+                builder.OpenComponent<Permission.Permission>(0);
+                builder.CloseComponent();
                 break;
             case "/Home":
-                __builder.OpenComponent<Home.Home>(1);
-                __builder.CloseComponent();
+                builder.OpenComponent<Home.Home>(1);
+                builder.CloseComponent();
                 break;
             case "/Setting":
-                __builder.OpenComponent<Setting.Setting>(2);
-                __builder.CloseComponent();
+                builder.OpenComponent<Setting.Setting>(2);
+                builder.CloseComponent();
                 break;
             case "/Search":
-                __builder.OpenComponent<Search.Search>(3);
-                __builder.CloseComponent();
+                builder.OpenComponent<Search.Search>(3);
+                builder.CloseComponent();
                 break;
             case "/Interview":
-                __builder.OpenComponent<Interview.Interview>(4);
-                __builder.CloseComponent();
+                builder.OpenComponent<Interview.Interview>(4);
+                builder.CloseComponent();
                 break;
             case "/WhatsNew":
-                __builder.OpenComponent<WhatsNew.WhatsNew>(5);
-                __builder.CloseComponent();
+                builder.OpenComponent<WhatsNew.WhatsNew>(5);
+                builder.CloseComponent();
                 break;
         }
     }

@@ -604,103 +604,103 @@ namespace BRAVANIA.FENTEFEN.Views.Home
             thread.Start();
         }
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // Sequence numbers are fixed per source position and repeat on every loop pass. The
             // renderer diffs by them, so they must stay constant literals.
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "div-queues-view-body");
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "div-queues-view-body");
 
             if (list.Count > 0)
             {
                 foreach (var Model in list)
                 {
-                    __builder.OpenElement(2, "div");
-                    __builder.AddAttribute(3, "class", $"div-download-item {Model.SelectionModeClass}");
+                    builder.OpenElement(2, "div");
+                    builder.AddAttribute(3, "class", $"div-download-item {Model.SelectionModeClass}");
 
-                    __builder.OpenElement(4, "div");
-                    __builder.AddAttribute(5, "class", $"div-download {Model.SelectedClass}");
-                    __builder.AddAttribute(6, "onpointerdown", EventCallback.Factory.Create<PointerEventArgs>(this, () => OnPointerDown()));
-                    __builder.AddAttribute(7, "onpointerup", EventCallback.Factory.Create<PointerEventArgs>(this, () => OnPointerUp(Model.ID)));
+                    builder.OpenElement(4, "div");
+                    builder.AddAttribute(5, "class", $"div-download {Model.SelectedClass}");
+                    builder.AddAttribute(6, "onpointerdown", EventCallback.Factory.Create<PointerEventArgs>(this, () => OnPointerDown()));
+                    builder.AddAttribute(7, "onpointerup", EventCallback.Factory.Create<PointerEventArgs>(this, () => OnPointerUp(Model.ID)));
 
                     if (Model.model.Status == DefaultModel.DownloadStatus.Downloading)
                     {
-                        __builder.AddMarkupContent(8, @"<div class=""div-green-point""></div>");
+                        builder.AddMarkupContent(8, @"<div class=""div-green-point""></div>");
                     }
-                    __builder.OpenElement(9, "img");
-                    __builder.AddAttribute(10, "src", $@"Images/Home/{GetFileCategoryAndIcon.GetFileIcon(Model.model.FileExtention)}");
-                    __builder.CloseElement();
+                    builder.OpenElement(9, "img");
+                    builder.AddAttribute(10, "src", $@"Images/Home/{GetFileCategoryAndIcon.GetFileIcon(Model.model.FileExtention)}");
+                    builder.CloseElement();
 
-                    __builder.AddMarkupContent(11, @"
+                    builder.AddMarkupContent(11, @"
 
                     ");
 
-                    __builder.OpenElement(12, "div");
-                    __builder.AddAttribute(13, "class", "div-download-item-body");
+                    builder.OpenElement(12, "div");
+                    builder.AddAttribute(13, "class", "div-download-item-body");
 
-                    __builder.OpenElement(14, "h1");
-                    __builder.AddAttribute(15, "class", "h1-title");
-                    __builder.AddContent(16, Model.model.FileName);
-                    __builder.CloseElement();
+                    builder.OpenElement(14, "h1");
+                    builder.AddAttribute(15, "class", "h1-title");
+                    builder.AddContent(16, Model.model.FileName);
+                    builder.CloseElement();
 
                     // Without a known length, both the size text and the percent text are left
                     // out.
                     if (!string.IsNullOrEmpty(Model.FileLength))
                     {
-                        __builder.OpenElement(17, "p");
-                        __builder.AddAttribute(18, "class", "p-length");
-                        __builder.AddContent(19, Model.FileLength);
-                        __builder.CloseElement();
-                        __builder.AddMarkupContent(20, @"
+                        builder.OpenElement(17, "p");
+                        builder.AddAttribute(18, "class", "p-length");
+                        builder.AddContent(19, Model.FileLength);
+                        builder.CloseElement();
+                        builder.AddMarkupContent(20, @"
                             ");
-                        __builder.OpenElement(21, "p");
-                        __builder.AddAttribute(22, "class", "p-percent");
-                        __builder.AddContent(23, Model.ProgressPercent);
-                        __builder.CloseElement();
+                        builder.OpenElement(21, "p");
+                        builder.AddAttribute(22, "class", "p-percent");
+                        builder.AddContent(23, Model.ProgressPercent);
+                        builder.CloseElement();
                     }
 
-                    __builder.OpenElement(24, "div");
-                    __builder.AddAttribute(25, "class", "div-progressbar");
+                    builder.OpenElement(24, "div");
+                    builder.AddAttribute(25, "class", "div-progressbar");
 
-                    __builder.OpenElement(26, "div");
-                    __builder.AddAttribute(27, "class", "div-bar");
-                    __builder.AddAttribute(28, "style", $"background-color:{Model.ProgressColor}; width:{Model.ProgressPercent} ;");
-                    __builder.CloseElement();
+                    builder.OpenElement(26, "div");
+                    builder.AddAttribute(27, "class", "div-bar");
+                    builder.AddAttribute(28, "style", $"background-color:{Model.ProgressColor}; width:{Model.ProgressPercent} ;");
+                    builder.CloseElement();
 
-                    __builder.CloseElement();
+                    builder.CloseElement();
 
-                    __builder.AddMarkupContent(29, @"
+                    builder.AddMarkupContent(29, @"
 
                         ");
-                    __builder.OpenElement(30, "p");
-                    __builder.AddAttribute(31, "class", "p-speed");
-                    __builder.AddContent(32, Model.DownloadSpeed);
-                    __builder.CloseElement();
+                    builder.OpenElement(30, "p");
+                    builder.AddAttribute(31, "class", "p-speed");
+                    builder.AddContent(32, Model.DownloadSpeed);
+                    builder.CloseElement();
 
-                    __builder.AddMarkupContent(33, @"
+                    builder.AddMarkupContent(33, @"
                         ");
-                    __builder.OpenElement(34, "p");
-                    __builder.AddAttribute(35, "class", "p-timeleft");
-                    __builder.AddContent(36, Model.TimeLeft);
-                    __builder.CloseElement();
+                    builder.OpenElement(34, "p");
+                    builder.AddAttribute(35, "class", "p-timeleft");
+                    builder.AddContent(36, Model.TimeLeft);
+                    builder.CloseElement();
 
                     // A status outside these cases shows no status text.
                     switch (Model.model.Status)
                     {
                         case DefaultModel.DownloadStatus.Downloading:
-                            __builder.AddMarkupContent(37, "<p class=\"p-status\">Downloading ...</p>");
+                            builder.AddMarkupContent(37, "<p class=\"p-status\">Downloading ...</p>");
                             break;
                         case DefaultModel.DownloadStatus.Waiting:
-                            __builder.AddMarkupContent(38, "<p class=\"p-status\">Waiting ...</p>");
+                            builder.AddMarkupContent(38, "<p class=\"p-status\">Waiting ...</p>");
                             break;
                         case DefaultModel.DownloadStatus.Pause:
-                            __builder.AddMarkupContent(39, "<p class=\"p-status\">Pause</p>");
+                            builder.AddMarkupContent(39, "<p class=\"p-status\">Pause</p>");
                             break;
                         case DefaultModel.DownloadStatus.Stoped:
-                            __builder.AddMarkupContent(40, "<p class=\"p-status\">Stoped</p>");
+                            builder.AddMarkupContent(40, "<p class=\"p-status\">Stoped</p>");
                             break;
                         case DefaultModel.DownloadStatus.Error:
-                            __builder.AddMarkupContent(41, "<p class=\"p-status\" style=\"color:#f0416a;\">Error</p>");
+                            builder.AddMarkupContent(41, "<p class=\"p-status\" style=\"color:#f0416a;\">Error</p>");
                             break;
                         default:
                             break;
@@ -708,23 +708,23 @@ namespace BRAVANIA.FENTEFEN.Views.Home
 
                     // The error paragraph is always rendered, and it is empty when the item has no
                     // error.
-                    __builder.OpenElement(42, "p");
-                    __builder.AddAttribute(43, "class", "p-error");
-                    __builder.AddContent(44, Model.model.ErrorText);
-                    __builder.CloseElement();
-                    __builder.CloseElement();
-                    __builder.CloseElement();
-                    __builder.CloseElement();
+                    builder.OpenElement(42, "p");
+                    builder.AddAttribute(43, "class", "p-error");
+                    builder.AddContent(44, Model.model.ErrorText);
+                    builder.CloseElement();
+                    builder.CloseElement();
+                    builder.CloseElement();
+                    builder.CloseElement();
                 }
             }
             else
             {
                 // Placeholder shown when there are no downloads.
-                __builder.AddMarkupContent(45, @"<div class=""div-empty-list""><div><img src=""Images/Home/ic_empty_download_pc.svg"">
+                builder.AddMarkupContent(45, @"<div class=""div-empty-list""><div><img src=""Images/Home/ic_empty_download_pc.svg"">
 
                 <h1>No file yet</h1></div></div>");
             }
-            __builder.CloseElement();
+            builder.CloseElement();
         }
 
         [Microsoft.AspNetCore.Components.Inject]

@@ -89,52 +89,52 @@ public class WhatsNew : ComponentBase
     /// Sequence numbers are fixed per call site so the diff can match elements between renders;
     /// keep them unique and in order when editing.
     /// </summary>
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // page body
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "div-whatsnew-body");
-        __builder.AddAttribute(2, Scope);
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "div-whatsnew-body");
+        builder.AddAttribute(2, Scope);
 
         // header with back button and title
-        __builder.OpenElement(3, "div");
-        __builder.AddAttribute(4, "class", "div-header");
-        __builder.AddAttribute(5, Scope);
-        __builder.OpenElement(6, "div");
+        builder.OpenElement(3, "div");
+        builder.AddAttribute(4, "class", "div-header");
+        builder.AddAttribute(5, Scope);
+        builder.OpenElement(6, "div");
         // The back arrow navigates home, the same target as the hardware back button.
-        __builder.AddAttribute(7, "onclick",
+        builder.AddAttribute(7, "onclick",
             EventCallback.Factory.Create<MouseEventArgs>(this, () => RouteLayout.Router.NavigationTo("/Home")));
-        __builder.AddAttribute(8, Scope);
-        __builder.AddMarkupContent(9, BackIcon);
-        __builder.CloseElement();
-        __builder.AddMarkupContent(10, "\r\n\r\n        ");
-        __builder.AddMarkupContent(11, "<h1 b-clcwztwk0t>What's new</h1>");
-        __builder.CloseElement();
-        __builder.AddMarkupContent(12, "\r\n\r\n    \r\n    ");
+        builder.AddAttribute(8, Scope);
+        builder.AddMarkupContent(9, BackIcon);
+        builder.CloseElement();
+        builder.AddMarkupContent(10, "\r\n\r\n        ");
+        builder.AddMarkupContent(11, "<h1 b-clcwztwk0t>What's new</h1>");
+        builder.CloseElement();
+        builder.AddMarkupContent(12, "\r\n\r\n    \r\n    ");
 
         // content
-        __builder.OpenElement(13, "div");
-        __builder.AddAttribute(14, "class", "div-body");
-        __builder.AddAttribute(15, Scope);
+        builder.OpenElement(13, "div");
+        builder.AddAttribute(14, "class", "div-body");
+        builder.AddAttribute(15, Scope);
 
         // desktop edition card
-        __builder.OpenElement(26, "div");
-        __builder.AddAttribute(27, "class", "div-version");
-        __builder.AddAttribute(28, Scope);
-        __builder.AddMarkupContent(29, DesktopIcon);
-        __builder.AddMarkupContent(30, "<h1 b-clcwztwk0t>BRAVANIA desktop</h1>\r\n                ");
-        __builder.AddMarkupContent(31, "<p b-clcwztwk0t>Windows version is available</p>\r\n\r\n                ");
-        __builder.OpenElement(32, "button");
-        __builder.AddAttribute(33, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnDownloadClick));
-        __builder.AddAttribute(34, Scope);
-        __builder.AddContent(35, "Get the app");
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.OpenElement(26, "div");
+        builder.AddAttribute(27, "class", "div-version");
+        builder.AddAttribute(28, Scope);
+        builder.AddMarkupContent(29, DesktopIcon);
+        builder.AddMarkupContent(30, "<h1 b-clcwztwk0t>BRAVANIA desktop</h1>\r\n                ");
+        builder.AddMarkupContent(31, "<p b-clcwztwk0t>Windows version is available</p>\r\n\r\n                ");
+        builder.OpenElement(32, "button");
+        builder.AddAttribute(33, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnDownloadClick));
+        builder.AddAttribute(34, Scope);
+        builder.AddContent(35, "Get the app");
+        builder.CloseElement();
+        builder.CloseElement();
 
         // release notes
-        __builder.AddMarkupContent(36, VersionNotes);
+        builder.AddMarkupContent(36, VersionNotes);
 
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
     }
 }
