@@ -76,19 +76,19 @@ namespace DrareTia
             try
             {
                 // Creating and modifying request options
-                HttpWebRequest WebRequest = (HttpWebRequest)HttpWebRequest.Create(this.Url);
-                WebRequest.AllowAutoRedirect = true;
-                WebRequest.ContinueTimeout = 15 * 1000;
-                WebRequest.KeepAlive = true;
-                WebRequest.Proxy = null; // Puting this to null speeds up request
-                WebRequest.Timeout = this.TimeOut;
+                HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(this.Url);
+                request.AllowAutoRedirect = true;
+                request.ContinueTimeout = 15 * 1000;
+                request.KeepAlive = true;
+                request.Proxy = null; // Puting this to null speeds up request
+                request.Timeout = this.TimeOut;
                 // The range starts at the bytes already on disk, so a 700-byte partial file asks
                 // the server for byte 700 onward; a 206 reply is then appended to the existing
                 // file.
-                WebRequest.AddRange(ExistingFileLength);
+                request.AddRange(ExistingFileLength);
 
                 // Gettin response
-                HttpWebResponse response = (HttpWebResponse)WebRequest.GetResponse();
+                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 bool updater = true;
                 // Error statuses normally make GetResponse throw a WebException, so these checks
                 // only catch replies that come back without one.
@@ -100,8 +100,8 @@ namespace DrareTia
                         // Updater will increase downloaded length variable with streams, it does it all time 
                         try
                         {
-                            Stopwatch Stopwatch = new Stopwatch();
-                            Stopwatch.Start();
+                            Stopwatch stopwatch = new Stopwatch();
+                            stopwatch.Start();
 
                             while (updater)
                             {
@@ -116,7 +116,7 @@ namespace DrareTia
                                 // Speed counts every byte on disk, including those from an earlier
                                 // session, so after a resume it starts high; at 0 seconds elapsed
                                 // it is infinite.
-                                Progress.Speed = DownloadedLength / (float)Stopwatch.Elapsed.TotalSeconds;
+                                Progress.Speed = DownloadedLength / (float)stopwatch.Elapsed.TotalSeconds;
                                 // With FileSize 2000 and 500 bytes on disk this gives 25; if
                                 // FileSize is 0 the float division yields NaN and the cast result
                                 // is undefined.
@@ -134,14 +134,14 @@ namespace DrareTia
                                 // read, lets that read hand back bytes that are not the file's.
                                 if (Stop)
                                 {
-                                    Stopwatch.Stop();
+                                    stopwatch.Stop();
                                     break;
                                 }
 
                                 // Progress events fire about every 120 ms.
                                 Thread.Sleep(20 * 6);
                             }
-                            Stopwatch.Stop();
+                            stopwatch.Stop();
                         }
                         catch { }
 
@@ -159,8 +159,7 @@ namespace DrareTia
                             FileSize = ExistingFileLength + response.ContentLength;
                             if (response.StatusCode == HttpStatusCode.PartialContent)
                             {
-                                bool Resumable = true;
-                                Progress.Resumable = Resumable;
+                                Progress.Resumable = true;
                                 Progress.FileLength = FileSize;
                                 Progress.DownloadedLength = ExistingFileLength;
                                 OnProgressChange(this, Progress);
@@ -172,8 +171,7 @@ namespace DrareTia
                                 // It will open progress change event only to tell that download is not resumable, not the other time cause that bandwidth will be wasted
                                 ExistingFileLength = 0;
                                 FileSize = response.ContentLength;
-                                bool Resumable = false;
-                                Progress.Resumable = Resumable;
+                                Progress.Resumable = false;
                                 Progress.FileLength = FileSize;
                                 Progress.DownloadedLength = ExistingFileLength;
                                 // Without partial content the server sends the whole file, so
