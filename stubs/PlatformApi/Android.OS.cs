@@ -14,6 +14,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        Q = 29,
         R = 30
     }
 

@@ -79,7 +79,7 @@ public class RouteLayout : ComponentBase
         manualChannel.EnableVibration(false);
         manualChannel.EnableLights(false);
         // Bubble settings exist only from API level 29, so older devices skip the call.
-        if ((int)Build.VERSION.SdkInt >= 29)
+        if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
         {
             manualChannel.SetAllowBubbles(false);
         }
@@ -93,7 +93,7 @@ public class RouteLayout : ComponentBase
         queueChannel.SetSound(null, null);
         queueChannel.EnableVibration(false);
         queueChannel.EnableLights(false);
-        if ((int)Build.VERSION.SdkInt >= 29)
+        if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
         {
             queueChannel.SetAllowBubbles(false);
         }
