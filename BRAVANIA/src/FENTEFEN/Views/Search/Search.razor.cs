@@ -8,7 +8,6 @@ using BRAVANIA.FENTEFEN.Libraries;
 using BRAVANIA.FENTEFEN.Solutions;
 using BRAVANIA.FENTEFEN.Views.Home;
 using BRAVANIA.FENTEFEN.Views.Shared;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace BRAVANIA.FENTEFEN.Views.Search
 {
@@ -203,9 +202,9 @@ namespace BRAVANIA.FENTEFEN.Views.Search
 
         private void OnPointerUp(int id, SearchPage.ItemType type)
         {
-            // Ticks are 100 ns each, so dividing by 10000 gives milliseconds. A press held longer
-            // than 700 ms counts as a long press. For example, 8,000,000 ticks is 800 ms.
-            if ((DateTime.UtcNow.Ticks - PointerDown.Ticks) / 10000 > 700)
+            // A press held longer than 700 ms counts as a long press. For example, 8,000,000 ticks
+            // is 800 ms.
+            if ((DateTime.UtcNow.Ticks - PointerDown.Ticks) / TimeSpan.TicksPerMillisecond > 700)
             {
                 if (!IsSelectionMode())
                 {
@@ -359,7 +358,7 @@ namespace BRAVANIA.FENTEFEN.Views.Search
                             }
                             else if (model.Type == SearchPage.ItemType.DeflautDownload)
                             {
-                                if (DefaultDownloaderService.IsServiceRunning && DefaultDownloaderService.IsServiceRunning)
+                                if (DefaultDownloaderService.IsServiceRunning)
                                 {
                                     DefaultDownloaderService.DefaultDownloader.StopItemToDownload(model.Id);
                                     // This pause gives the stopped download time to end before its
