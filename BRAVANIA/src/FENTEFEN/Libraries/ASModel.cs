@@ -110,11 +110,11 @@ namespace BRAVANIA.FENTEFEN.Libraries
                         reader.ReadString();
                         AppVersionCode = reader.ReadString();
                         // Any value other than "True" reads as false.
-                        QueueStartClock = reader.ReadString() == "True" ? true : false;
+                        QueueStartClock = reader.ReadString() == "True";
                         // Convert.ToInt16 throws on a non-numeric value, which the catch below takes.
                         StartHour = Convert.ToInt16(reader.ReadString());
                         StartMinute = Convert.ToInt16(reader.ReadString());
-                        QueueStopClock = reader.ReadString() == "True" ? true : false;
+                        QueueStopClock = reader.ReadString() == "True";
                         StopHour = Convert.ToInt16(reader.ReadString());
                         StopMinute = Convert.ToInt16(reader.ReadString());
                         // Older files end before these strings. The exception from reading past the

@@ -26,7 +26,7 @@ public class NotificationManagement
         bigView.SetTextViewText(Resource.Id.Fentefen_Process_Speed, SpeedFormat(values.Speed));
         bigView.SetTextViewText(Resource.Id.Fentefen_Process_TimeLeft, TimeFormat(values.TimeLeft));
 
-        var n = new NotificationCompat.Builder(AndroidApp.Context, channel)
+        var notification = new NotificationCompat.Builder(AndroidApp.Context, channel)
             .SetContentTitle($"({values.ProgressPercentage}%) {filename}")
             .SetCustomBigContentView(bigView)
             .SetColor(Android.Graphics.Color.Rgb(249, 249, 249))
@@ -35,8 +35,8 @@ public class NotificationManagement
             .SetContentIntent(pIntent)
             .SetOngoing(keepGoing).Build();
 
-        var NotificationManager = (Android.App.NotificationManager)AndroidApp.Context.GetSystemService(Android.App.Service.NotificationService);
-        NotificationManager.Notify(notificationId, n);
+        var manager = (Android.App.NotificationManager)AndroidApp.Context.GetSystemService(Android.App.Service.NotificationService);
+        manager.Notify(notificationId, notification);
     }
 
     /// <summary>

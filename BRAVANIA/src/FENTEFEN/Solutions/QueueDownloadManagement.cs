@@ -240,7 +240,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
             {
                 // Next's upper bound is exclusive, so letters run A to Y. Each pass appends one
                 // more letter to the name until it clashes with no temp name in the list.
-                tempFileName += ((char)new Random().Next((int)'A', (int)'Z')).ToString();
+                tempFileName += ((char)new Random().Next('A', 'Z')).ToString();
             } while (readList.Find(x => x.TempName == tempFileName + ".fentefen") != null);
             model.TempName = tempFileName + ".fentefen";
             // Removes any leftover cache file with the chosen name so the new download does not

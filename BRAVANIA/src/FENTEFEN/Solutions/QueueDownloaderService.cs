@@ -75,7 +75,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
                             .SetSmallIcon(Resource.Mipmap.downloadericonnotification)
 
                             .SetShowWhen(false)
-                            .SetOngoing((true))
+                            .SetOngoing(true)
                             .Build();
             // Id 2000 is the one ongoing notification. Progress, waiting and completion updates
             // reuse it, and stopping cancels it.

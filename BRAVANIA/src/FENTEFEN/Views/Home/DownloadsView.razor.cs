@@ -477,15 +477,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                                     DefaultDownloaderService.DefaultDownloader.StopItemToDownload(Mylist[i].ID);
                                     Thread.Sleep(300);
 
-                                    // OldModel and NewModel refer to the same object, because
-                                    // Mylist holds the same row instances as list. Both
-                                    // assignments set one status.
-                                    var OldModel = list.Find(x => x.ID == Mylist[i].ID).model;
-                                    var NewModel = Mylist[i].model;
-                                    var NewStatus = DefaultModel.DownloadStatus.Pause;
-                                    NewModel.Status = NewStatus;
-                                    OldModel.Status = NewStatus;
-
+                                    Mylist[i].model.Status = DefaultModel.DownloadStatus.Pause;
                                     Mylist[i].model.ErrorText = "";
                                 }
                             }

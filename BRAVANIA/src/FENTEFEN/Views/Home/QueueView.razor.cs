@@ -130,7 +130,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                         if (list.FindAll(x => x.Selected).Count > 0)
                         {
                             // The second argument is true only when more than one row is selected.
-                            Home._Home.ShowMiddleButtons(HomePage.MiddleButtons.Queues, list.FindAll(x => x.Selected).Count > 1 ? true : false);
+                            Home._Home.ShowMiddleButtons(HomePage.MiddleButtons.Queues, list.FindAll(x => x.Selected).Count > 1);
                         }
                     }
                     else

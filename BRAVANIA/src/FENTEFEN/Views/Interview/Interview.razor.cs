@@ -39,7 +39,7 @@ public partial class Interview : ComponentBase
         {
             if(_PageNumber == PageNumber.One)
             {
-                ((Android.App.Activity)MainActivity._MainActivity).Finish();
+                MainActivity._MainActivity.Finish();
                 return;
             }
 

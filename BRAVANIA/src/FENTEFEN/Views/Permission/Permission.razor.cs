@@ -33,7 +33,7 @@ public partial class Permission : ComponentBase, IDisposable
         // permission step.
         RouteLayout.OnBackClicked = () =>
         {
-            ((Activity)MainActivity._MainActivity).Finish();
+            MainActivity._MainActivity.Finish();
         };
     }
 

@@ -167,9 +167,8 @@ public class ReportBug : ComponentBase
                 {
                     http.Timeout = TimeSpan.FromSeconds(5);
                     // The server's address is a setting; the value below is its default.
-                    var res_ = await http.PostAsJsonAsync(Environment.GetEnvironmentVariable("BRAVANIA_BUG_REPORT_URL") ?? "https://bugreports.example/API/ReportABug", bug);
-                    var ReportResult = await res_.Content.ReadFromJsonAsync<bool>();
-                    Response = ReportResult;
+                    var result = await http.PostAsJsonAsync(Environment.GetEnvironmentVariable("BRAVANIA_BUG_REPORT_URL") ?? "https://bugreports.example/API/ReportABug", bug);
+                    Response = await result.Content.ReadFromJsonAsync<bool>();
                 }
                 catch
                 {

@@ -54,7 +54,6 @@ public class AddFile : ComponentBase
         _AddFilePage.ProgressBarVisibility = "display:block;";
         StateHasChanged();
 
-        thread = null;
         thread = new Thread(() =>
         {
             try
@@ -70,7 +69,6 @@ public class AddFile : ComponentBase
                 if (uri.Authority != "fentefen.dev")
                 {
                     //try get file name by url file name
-                    InvokeAsync(() => _AddFilePage.FileName = Path.GetFileName(uri.LocalPath));
                     // Name, progress bar and ready flag change together on the renderer's
                     // dispatcher, because this lambda runs on a plain worker thread.
                     InvokeAsync(() =>
