@@ -76,6 +76,8 @@ public class SettingTests : DeviceTest
         var device = Start(new Dictionary<string, string> { ["BRAVANIA_BUG_REPORT_URL"] = $"http://127.0.0.1:{port}/API/ReportABug" }).AtHome();
         device.Click(".div-header-buttons", 0);
         device.Click(".div-setting-item", 3);
+        // The dialog clears its text when it opens, so typing waits for it to show.
+        device.Until(() => device.Style(".div-report-bug-background") == "display:grid;");
         device.Input(".div-report-bug textarea", "The list jumps when I rename");
         device.WaitForText("272", ".p-text-length");
         device.Click(".btn-send");
@@ -88,6 +90,7 @@ public class SettingTests : DeviceTest
         server.Kill();
         server.WaitForExit();
         device.Click(".div-setting-item", 3);
+        device.Until(() => device.Style(".div-report-bug-background") == "display:grid;");
         device.Input(".div-report-bug textarea", "Again");
         device.Click(".btn-send");
         device.WaitForText("Something went wrong. Please try again later", ".div-report-bug-background");
