@@ -118,6 +118,8 @@ public class DownloadsTests : DeviceTest
         device.Until(() => Files.Requests.Count(r => r.StartsWith("/first.zip")) == 2);
         Middle(device, 1);
         device.WaitForText("1 item", ".div-body-buttons");
+        // The page reloads its rows after the send, and a tap before that reload is lost.
+        Thread.Sleep(1000);
 
         device.Tap(Row, 0);
         Middle(device, 0);
