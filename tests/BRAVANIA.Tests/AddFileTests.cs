@@ -33,12 +33,15 @@ public class AddFileTests : DeviceTest
         device.Click(".div-header-buttons", 2);
         device.Click(".div-addfile-button", 1);
         device.WaitForText("Please write or paste a link", ".div-addfile");
+        // Each error clears 2.5 s after it is set, also a newer one, so the next check waits for that.
+        device.Until(() => !device.Text(".div-addfile").Contains("Please write or paste a link"));
 
         device.Input(".div-addfile-link input", Files.Url("/docs/notes", 500));
         device.Until(() => device.Find(".div-addfile-name input").GetAttribute("value") == "notes");
         device.Input(".div-addfile-name input", "");
         device.Click(".div-addfile-button", 1);
         device.WaitForText("Please enter a name for your file", ".div-addfile");
+        device.Until(() => !device.Text(".div-addfile").Contains("Please enter a name for your file"));
         device.Input(".div-addfile-name input", "a/b");
         device.Click(".div-addfile-button", 1);
         device.WaitForText("File name is not availible", ".div-addfile");

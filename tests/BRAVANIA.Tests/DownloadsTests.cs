@@ -120,6 +120,8 @@ public class DownloadsTests : DeviceTest
         device.WaitForText("1 item", ".div-body-buttons");
         // The page reloads its rows after the send, and a tap before that reload is lost.
         Thread.Sleep(1000);
+        // An alert's hide also clears a newer alert shown within its 5 s, so the copy's alert goes first.
+        device.Until(() => device.Text(".div-alert") == "");
 
         device.Tap(Row, 0);
         Middle(device, 0);
