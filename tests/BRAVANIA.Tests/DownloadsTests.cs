@@ -82,6 +82,28 @@ public class DownloadsTests : DeviceTest
     }
 
     [Fact]
+    public void A_deleted_download_stays_deleted_when_the_next_one_takes_its_id_and_fails()
+    {
+        var device = Start().AtHome();
+        AddFile(device, Files.Missing("four.bin"), "Start");
+        Tab(device, "Downloads");
+        device.WaitForText("(404) Not Found", Row);
+        device.Tap(Row);
+        Middle(device, 0);
+        device.Click(".div-deletefile button", 0);
+        device.WaitForText("No file yet", ".div-body-body");
+
+        // The next failure comes while another tab shows, after the Downloads rows are dropped.
+        Tab(device, "Files");
+        AddFile(device, Files.Missing("five.bin"), "Start");
+        device.Until(() => Files.Requests.Any(r => r.StartsWith("/404/five.bin")));
+        Thread.Sleep(1000);
+        Tab(device, "Downloads");
+        device.Until(() => Rows(device).Length == 1 && Rows(device)[0].StartsWith("five.bin") && Rows(device)[0].Contains("(404) Not Found"));
+        Assert.DoesNotContain("four.bin", device.Text(".div-body-body"));
+    }
+
+    [Fact]
     public void A_download_waits_while_the_network_is_off_and_goes_on_when_it_is_back()
     {
         var device = Start().AtHome();

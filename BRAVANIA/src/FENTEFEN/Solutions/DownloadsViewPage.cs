@@ -7,7 +7,7 @@ namespace BRAVANIA.FENTEFEN.Solutions
     /// Row view of one single download. It keeps itself current from the static
     /// DefaultDownloaderService events.
     /// </summary>
-    public class DownloadsViewPage
+    public class DownloadsViewPage : IDisposable
     {
         #region NonViewProperty
         public int ID
@@ -21,45 +21,56 @@ namespace BRAVANIA.FENTEFEN.Solutions
 
         public DownloadsViewPage()
         {
-            // Every instance subscribes to the static events and is never unsubscribed, so each
-            // handler must filter by its own Id.
-            DefaultDownloaderService.UpdateModel += (o, e) =>
+            // Every instance subscribes to the static events, so each handler must filter by its
+            // own Id; the view disposes a row when it drops it, which unsubscribes it.
+            DefaultDownloaderService.UpdateModel += ModelUpdated;
+            DefaultDownloaderService.OnError += Failed;
+            DefaultDownloaderService.OnPause += Paused;
+            DefaultDownloaderService.OnStop += Stopped;
+        }
+        public void Dispose()
+        {
+            DefaultDownloaderService.UpdateModel -= ModelUpdated;
+            DefaultDownloaderService.OnError -= Failed;
+            DefaultDownloaderService.OnPause -= Paused;
+            DefaultDownloaderService.OnStop -= Stopped;
+        }
+        void ModelUpdated(object o, UpdateDefaultModelValues e)
+        {
+            if (e.Model.Id == model.Id)
             {
-                if (e.Model.Id == model.Id)
-                {
-                    // The view takes the event's model object itself, so later changes to that
-                    // object show here.
-                    model = e.Model;
-                    time = e.Values.TimeLeft;
-                    Speed = e.Values.Speed;
-                }
-            };
-            DefaultDownloaderService.OnError += async (o, e) =>
+                // The view takes the event's model object itself, so later changes to that
+                // object show here.
+                model = e.Model;
+                time = e.Values.TimeLeft;
+                Speed = e.Values.Speed;
+            }
+        }
+        async void Failed(object o, OnDefaultErrorValues e)
+        {
+            if (e.Id == model.Id)
             {
-                if (e.Id == model.Id)
-                {
-                    model.Status = DefaultModel.DownloadStatus.Error;
-                    model.ErrorText = e.Error;
-                    // Saves the error status so it persists beyond this view.
-                    await DefaultDownloadManagement.UpdateItem(model);
-                }
-            };
-            DefaultDownloaderService.OnPause += (o, e) =>
+                model.Status = DefaultModel.DownloadStatus.Error;
+                model.ErrorText = e.Error;
+                // Saves the error status so it persists beyond this view.
+                await DefaultDownloadManagement.UpdateItem(model);
+            }
+        }
+        void Paused(object o, int e)
+        {
+            if (e == model.Id)
             {
-                if (e == model.Id)
-                {
-                    model.Status = DefaultModel.DownloadStatus.Pause;
-                    model.ErrorText = "";
-                }
-            };
-            DefaultDownloaderService.OnStop += (o, e) =>
+                model.Status = DefaultModel.DownloadStatus.Pause;
+                model.ErrorText = "";
+            }
+        }
+        void Stopped(object o, int e)
+        {
+            if (e == model.Id)
             {
-                if (e == model.Id)
-                {
-                    model.Status = DefaultModel.DownloadStatus.Stoped;
-                    model.ErrorText = "";
-                }
-            };
+                model.Status = DefaultModel.DownloadStatus.Stoped;
+                model.ErrorText = "";
+            }
         }
 
         #region View Properties

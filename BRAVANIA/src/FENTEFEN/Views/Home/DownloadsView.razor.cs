@@ -11,7 +11,7 @@ using BRAVANIA.FENTEFEN.Views.Shared;
 
 namespace BRAVANIA.FENTEFEN.Views.Home
 {
-    public class DownloadsView : Microsoft.AspNetCore.Components.ComponentBase
+    public class DownloadsView : Microsoft.AspNetCore.Components.ComponentBase, IDisposable
     {
         public static DownloadsView _DownloadsView;
         private List<DownloadsViewPage> list { get; set; }
@@ -42,10 +42,21 @@ namespace BRAVANIA.FENTEFEN.Views.Home
             {
                 InvokeAsync(StateHasChanged);
             };
-            DefaultDownloaderService.OnComplete += (o, e) =>
-            {
-                InvokeAsync(UpdateList);
-            };
+            DefaultDownloaderService.OnComplete += Completed;
+        }
+
+        void Completed(object o, int e)
+        {
+            InvokeAsync(UpdateList);
+        }
+
+        /// <summary>
+        /// A dropped view reloads no more rows, and its rows stop following the service.
+        /// </summary>
+        public void Dispose()
+        {
+            DefaultDownloaderService.OnComplete -= Completed;
+            list.ForEach(x => x.Dispose());
         }
 
 
@@ -111,6 +122,8 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                 items.Clear();
                 await InvokeAsync(() =>
                 {
+                    // The old rows stop following the service before they are dropped.
+                    list.ForEach(x => x.Dispose());
                     list = rows;
                     // The buttons are shown only when a restored row is selected and hidden only
                     // when the list is empty. A non-empty list with nothing selected leaves them
@@ -295,6 +308,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                             // storage work. A running download is stopped and given 300 ms before
                             // its record is deleted.
                             await InvokeAsync(() => list.Remove(list.Find(x => x.ID == MyList[i].ID)));
+                            MyList[i].Dispose();
                             if (DefaultDownloaderService.IsServiceRunning)
                             {
                                 DefaultDownloaderService.DefaultDownloader.StopItemToDownload(MyList[i].ID);
@@ -486,6 +500,7 @@ namespace BRAVANIA.FENTEFEN.Views.Home
                             // no Id from here. The download record is deleted only after the queue
                             // add completes.
                             await InvokeAsync(() => list.Remove(list.Find(x => x.ID == Mylist[i].model.Id)));
+                            Mylist[i].Dispose();
                             await QueueDownloadManagement.AddItem(new QueueModel
                             {
                                 CreatedDate = Mylist[i].model.CreatedDate,
